@@ -1,0 +1,415 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.InteropServices;
+using DocumentFormat.OpenXml.Spreadsheet;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml;
+using System.Data;
+using System.IO;
+
+namespace MyInterop4._0
+{
+    public partial class MyDotNetClass4 : IMyDotNetInterface4
+    {
+        /// <summary>
+        /// Adds pivot tables to the named sheet of an existing workbook from caller-prepared XML.
+        /// The i-th pivot definition is paired with the i-th cache and the i-th record set only;
+        /// entries beyond the shorter array get no partner. Any exception is swallowed, so a
+        /// failure partway leaves whatever was already written and the caller is not told.
+        /// </summary>
+        public void CreatePivotTable(string sheetName, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] PivotTableDefInfoArray[] PivotTableDefArray, int PivotTablearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] PivotTableCachearray[] PivotTableCacheMainarray, int PivotTableCachearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] PivotTableRecordArray[] PivotTableRecordMainArray, int PivotTableRecordarrayLength, string sourcepath, string Workbooktagss, string connectionTag, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] workBookCacheIdRidInfo[] workBookCacheIdRidInfoArray, int SizeworkBookCacheIdRidInfo)
+        {
+            try
+            {
+                using (SpreadsheetDocument spreadsheetDocument = SpreadsheetDocument.Open(sourcepath, true))
+                {
+                    WorkbookPart workbookPart = spreadsheetDocument.WorkbookPart;
+                    string text = "";
+                    text = Workbooktagss;
+                    // An empty workbook string leaves the workbook part untouched; a non-empty one
+                    // replaces it completely.
+                    if (text.Length > 0)
+                    {
+                        using (StreamReader streamReader = new StreamReader(workbookPart.GetStream()))
+                        {
+                            string text2 = streamReader.ReadToEnd();
+                            // Both the unprefixed and the "x:" prefixed spellings are searched
+                            // because the existing part may use either namespace form. A match at
+                            // index 0 counts as not found.
+                            int startIndex = text2.IndexOf("<calcPr calcId=\"");
+                            int num = text2.IndexOf("<x:calcPr calcId=\"");
+                            if (startIndex > 0 || num > 0)
+                            {
+                                string text3 = "";
+                                if (startIndex > 0)
+                                {
+                                    int num2 = text2.IndexOf("\"/>", startIndex);
+                                    // 16 is the length of <calcPr calcId=" so the substring is the
+                                    // existing calcId value, ending at the first "/> after it. For
+                                    // calcId="191029"/> this yields 191029.
+                                    text3 = text2.Substring(startIndex + 16, num2 - startIndex - 16);
+                                }
+                                if (num > 0)
+                                {
+                                    // The prefixed form is matched with a space before />, so a
+                                    // prefixed calcPr written as "/> without the space is not
+                                    // found here.
+                                    int num3 = text2.IndexOf("\" />", num);
+                                    // 18 is the length of <x:calcPr calcId=" ; if both spellings
+                                    // exist, this later assignment wins.
+                                    text3 = text2.Substring(num + 18, num3 - num - 18);
+                                }
+                                int num4 = text.IndexOf("<calcPr calcId=\"");
+                                if (num4 > 0)
+                                {
+                                    int num5 = text.IndexOf("\"/>", num4);
+                                    // The existing file's calcId replaces the one in the new
+                                    // workbook XML, so the written workbook keeps the calculation
+                                    // id the file already had.
+                                    text = text.Remove(num4 + 16, num5 - num4 - 16);
+                                    text = text.Insert(num4 + 16, text3);
+                                }
+                                int num6 = text2.IndexOf("<sheets>");
+                                int num7 = text2.IndexOf("<x:sheets>");
+                                if (num6 > 0 || num7 > 0)
+                                {
+                                    string text4 = "";
+                                    if (num6 > 0)
+                                    {
+                                        int num8 = text2.IndexOf("</sheets>", num6);
+                                        // 8 is the length of <sheets>; the substring is the
+                                        // existing list of sheet elements between the tags.
+                                        text4 = text2.Substring(num6 + 8, num8 - num6 - 8);
+                                    }
+                                    if (num7 > 0)
+                                    {
+                                        int num9 = text2.IndexOf("</x:sheets>", num7);
+                                        text4 = text2.Substring(num7 + 10, num9 - num7 - 10);
+                                        // Prefixes are stripped so the copied sheet elements match
+                                        // the unprefixed new workbook XML. Every "x:" in the text
+                                        // is removed, including any inside attribute values.
+                                        text4 = text4.Replace("x:", "");
+                                        text4 = text4.Replace("/x:", "");
+                                    }
+                                    int num10 = text.IndexOf("<sheets>");
+                                    // The new workbook XML must contain <sheets>...</sheets>; its
+                                    // sheet list is replaced by the existing one so sheet ids and
+                                    // relationship ids stay tied to the file's current parts.
+                                    int num11 = text.IndexOf("</sheets>", num10);
+                                    text = text.Remove(num10 + 8, num11 - num10 - 8);
+                                    text = text.Insert(num10 + 8, text4);
+                                }
+                            }
+                        }
+                        // Writing happens after the reader is closed; FileMode.Create truncates
+                        // the part so no tail of the longer old XML remains.
+                        using (StreamWriter streamWriter = new StreamWriter(workbookPart.GetStream(FileMode.Create, FileAccess.Write)))
+                        {
+                            streamWriter.Write(text);
+                        }
+                    }
+                    string text5 = connectionTag;
+                    if (text5.Length > 0)
+                    {
+                        // The connections part always gets this fixed relationship id, so calling
+                        // this twice on the same file with a connection string would request a
+                        // duplicate id.
+                        string relationshipId = "Rid801";
+                        ConnectionsPart connectionsPart2 = workbookPart.AddNewPart<ConnectionsPart>(relationshipId);
+                        using (StreamWriter streamWriter = new StreamWriter((connectionsPart2).GetStream()))
+                        {
+                            streamWriter.Write(text5);
+                        }
+                    }
+                    Sheets firstChild = workbookPart.Workbook.GetFirstChild<Sheets>();
+                    // sheet is null when no sheet has this name; the next line then throws and the
+                    // catch hides it.
+                    Sheet sheet = firstChild.Elements<Sheet>().FirstOrDefault((Sheet s) => s.Name == sheetName);
+                    WorksheetPart worksheetPart = (WorksheetPart)workbookPart.GetPartById(sheet.Id);
+                    for (int i = 0; i < PivotTablearrayLength; i++)
+                    {
+                        PivotTableDefInfoArray pivotTableDefInfoArray = PivotTableDefArray[i];
+                        string pivotTabledefId = pivotTableDefInfoArray.PivotTabledefId;
+                        // Each pivot part uses the caller's id, which must be unique among the
+                        // worksheet's relationships.
+                        PivotTablePart pivotTablePart = worksheetPart.AddNewPart<PivotTablePart>(pivotTabledefId);
+                        string pivotTabledefTags = pivotTableDefInfoArray.PivotTabledefTags;
+                        using (StreamWriter streamWriter = new StreamWriter((pivotTablePart).GetStream()))
+                        {
+                            streamWriter.Write(pivotTabledefTags);
+                        }
+                        for (int j = 0; j < PivotTableCachearrayLength; j++)
+                        {
+                            if (i == j)
+                            {
+                                PivotTableCachearray pivotTableCachearray = PivotTableCacheMainarray[j];
+                                string pivotTableCacheId = pivotTableCachearray.PivotTableCacheId;
+                                // The cache definition is created under the pivot table part
+                                // first, then the same part is also related from the workbook with
+                                // the caller's workbook-level id.
+                                PivotTableCacheDefinitionPart pivotTableCacheDefinitionPart2 = (pivotTablePart).AddNewPart<PivotTableCacheDefinitionPart>(pivotTableCacheId);
+                                string pivotTableCachedTags = pivotTableCachearray.PivotTableCachedTags;
+                                using (StreamWriter streamWriter = new StreamWriter((pivotTableCacheDefinitionPart2).GetStream()))
+                                {
+                                    streamWriter.Write(pivotTableCachedTags);
+                                }
+                                // The workbook-level relationship id must match the pivotCache
+                                // entry the new workbook XML refers to.
+                                pivotTableCacheDefinitionPart2 = workbookPart.AddPart<PivotTableCacheDefinitionPart>(pivotTableCacheDefinitionPart2, pivotTableCachearray.WBPivotCacheRid);
+                                for (int k = 0; k < PivotTableRecordarrayLength; k++)
+                                {
+                                    if (k == j)
+                                    {
+                                        PivotTableRecordArray pivotTableRecordArray = PivotTableRecordMainArray[k];
+                                        string pivotRecordId = pivotTableRecordArray.PivotRecordId;
+                                        PivotTableCacheRecordsPart pivotTableCacheRecordsPart = (pivotTableCacheDefinitionPart2).AddNewPart<PivotTableCacheRecordsPart>(pivotRecordId);
+                                        string pivotRecordTags = pivotTableRecordArray.PivotRecordTags;
+                                        using (StreamWriter streamWriter = new StreamWriter((pivotTableCacheRecordsPart).GetStream()))
+                                        {
+                                            streamWriter.Write(pivotRecordTags);
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    // Saves the DOM trees; the parts written through raw streams above are not
+                    // re-serialized from them.
+                    worksheetPart.Worksheet.Save();
+                    workbookPart.Workbook.Save();
+                }
+            }
+            catch (Exception )
+            {
+            }
+        }
+
+        /// <summary>
+        /// Replaces the whole workbook part with the given XML when it is not empty. The sheet
+        /// lookup only resolves the part and changes nothing; the OLE array, image and file
+        /// arguments are not used here. Exceptions are swallowed.
+        /// </summary>
+        public void CreateOLE(string sheetName, string sourceFilePath, string Workbooktags, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] vecOLEObjectInfo[] vecOLEObjectInfoArray, int vecOLEObjectInfoLen, string image, string file)
+        {
+            try
+            {
+                using (SpreadsheetDocument spreadsheetDocument = SpreadsheetDocument.Open(sourceFilePath, true))
+                {
+                    WorkbookPart workbookPart = spreadsheetDocument.WorkbookPart;
+                    string text = "";
+                    text = Workbooktags;
+                    if (text.Length > 0)
+                    {
+                        using (StreamWriter streamWriter = new StreamWriter(workbookPart.GetStream(FileMode.Create, FileAccess.Write)))
+                        {
+                            streamWriter.Write(text);
+                        }
+                    }
+                    Sheets firstChild = workbookPart.Workbook.GetFirstChild<Sheets>();
+                    Sheet sheet = firstChild.Elements<Sheet>().FirstOrDefault((Sheet s) => s.Name == sheetName);
+                    WorksheetPart worksheetPart = (WorksheetPart)workbookPart.GetPartById(sheet.Id);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Inserts a background-image element into the named sheet's XML and adds the PNG under the
+        /// given relationship id. The element goes right after pageMargins when the sheet has no
+        /// drawing or legacyDrawing. Otherwise it goes at a fixed offset after the last of those.
+        /// The unprefixed-margins case uses the second tag string, the others the first. Errors are
+        /// swallowed.
+        /// </summary>
+        public void createBackgroundImg(string sourcefile, string sheetName, string sheetPartBackgroundImageTag, string sheetBackgroundImageRid, string BackgroundImag, string sheetPartBackgroundImageTag1)
+        {
+            try
+            {
+                using (SpreadsheetDocument spreadsheetDocument = SpreadsheetDocument.Open(sourcefile, true))
+                {
+                    WorkbookPart workbookPart = spreadsheetDocument.WorkbookPart;
+                    Sheets firstChild = workbookPart.Workbook.GetFirstChild<Sheets>();
+                    Sheet sheet = firstChild.Elements<Sheet>().FirstOrDefault((Sheet s) => s.Name == sheetName);
+                    WorksheetPart worksheetPart = (WorksheetPart)workbookPart.GetPartById(sheet.Id);
+
+                    string text;
+                    using (StreamReader streamReader = new StreamReader(worksheetPart.GetStream()))
+                    {
+                        text = streamReader.ReadToEnd();
+                    }
+                    int num = text.LastIndexOf("</worksheet>");
+
+                    int num2 = text.LastIndexOf("<x:drawing");
+                    int num3 = text.LastIndexOf("<x:legacyDrawing");
+                    int num4 = text.LastIndexOf("<x:pageMargins");
+                    int num5 = text.LastIndexOf("<pageMargins");
+
+                    if (num5 > 0 && num2 == -1 && num3 == -1)
+                    {
+                        string text2 = sheetPartBackgroundImageTag1;
+                        // 12 is the length of <pageMargins; the search finds the end of that
+                        // self-closing element.
+                        int num6 = text.IndexOf("/>", num5 + 12);
+
+                        if (num6 > 0)
+                        {
+                            text = text.Insert(num6 + 2, text2);
+                            using (StreamWriter streamWriter = new StreamWriter(worksheetPart.GetStream(FileMode.Create)))
+                            {
+                                streamWriter.Write(text);
+                            }
+
+                        }
+                    }
+                    else if (num4 > 0 && num2 == -1 && num3 == -1)
+                    {
+                        string text2 = sheetPartBackgroundImageTag;
+                        // 14 is the length of <x:pageMargins.
+                        int num7 = text.IndexOf("/>", num4 + 14);
+                        if (num7 > 0)
+                        {
+                            text = text.Insert(num7 + 2, text2);
+                            using (StreamWriter streamWriter = new StreamWriter(worksheetPart.GetStream(FileMode.Create)))
+                            {
+                                streamWriter.Write(text);
+                            }
+                        }
+                    }
+                    else if (num2 > 0 && num3 == -1)
+                    {
+                        // 28 is a fixed character count past the start of <x:drawing, so the
+                        // insert lands correctly only when that element is exactly that long.
+                        num2 += 28;
+                        string text2 = sheetPartBackgroundImageTag;
+                        text = text.Insert(num2, text2);
+                        using (StreamWriter streamWriter = new StreamWriter(worksheetPart.GetStream(FileMode.Create)))
+                        {
+                            streamWriter.Write(text);
+                        }
+
+                    }
+                    else
+                    {
+                        // Reached also when no legacyDrawing exists (num3 is -1), giving an insert
+                        // at offset 32; 33 is a fixed length past <x:legacyDrawing.
+                        num3 += 33;
+                        string text2 = sheetPartBackgroundImageTag;
+                        text = text.Insert(num3, text2);
+                        using (StreamWriter streamWriter = new StreamWriter(worksheetPart.GetStream(FileMode.Create)))
+                        {
+                            streamWriter.Write(text);
+                        }
+
+                    }
+                    string text3 = BackgroundImag;
+                    string text4 = sheetBackgroundImageRid;
+                    // The image part is always typed as PNG whatever the file holds; its id must
+                    // equal the r:id in the inserted tag.
+                    ImagePart imagePart2 = worksheetPart.AddImagePart(ImagePartType.Png, text4);
+                    using (FileStream fileStream = new FileStream(text3, FileMode.Open))
+                    {
+                        imagePart2.FeedData(fileStream);
+                    }
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+    }
+
+    public struct TableColInfo
+    {
+        public string colName;
+        public int ColId;
+        public string dataCellStyle;
+        public string dataDxfId;
+        public string totalsRowDxfId;
+        public string totalsRowFunction;
+        public string totalsRowCellStyle;
+        public string headerRowCellStyle;
+        public string totalsRowLabel;
+        public string customFunction;
+    }
+
+    public struct TableFilterInfo
+    {
+        public int Top10_Val;
+        public bool Top10_top;
+        public bool ispercentOrnum;
+        public float Top10_FilterVal;
+        public string DynamicFilter_val;
+        public string DynamicFilterMaxVal;
+        public string FilterType;
+        public string Filter_Val;
+        public bool ColorFilter_CellVal;
+        public string CellColorFilter_dxfId;
+        public string fontColorFilter_dxfId;
+        public bool customFilters_AndOptr;
+        public string customFilter_Val;
+        public string customFilter_Val2;
+        public string customFilter_Optr;
+        public string customFilter_Optr2;
+        public int filterColumn_ColId;
+        public string dateTimeGrouping;
+        public string year;
+        public int filtericonId;
+        public string iconSet;
+        public bool hidden;
+    }
+
+    public struct SlicerInfoArray
+    {
+        public string SlicerId;
+        public string SlicerTags;
+        public bool SimTable;
+    }
+
+    public struct SlicerCacheInfoArray
+    {
+        public string SlicerCacheId;
+        public string SlicerCacheTags;
+    }
+
+    public struct TableDefInfoArray
+    {
+        public string TabledefId;
+        public string TabledefTags;
+    }
+
+    public struct SimpleTableDefInfoArray
+    {
+        public string TabledefId;
+        public string TabledefTags;
+    }
+
+    public struct ExternalLinkInfo
+    {
+        public string Rid;
+        public string ExternalXmlTag;
+        public string file;
+        public string fileRid;
+    }
+
+    public struct PivotTableCachearray
+    {
+        public string PivotTableCacheId;
+        public string PivotTableCachedTags;
+        public string WBPivotCacheRid;
+    }
+
+    public struct PivotTableDefInfoArray
+    {
+        public string PivotTabledefId;
+        public string PivotTabledefTags;
+
+    }
+
+    public struct PivotTableRecordArray
+    {
+        public string PivotRecordId;
+        public string PivotRecordTags;
+    }
+}
