@@ -16,9 +16,7 @@ using Extension = DocumentFormat.OpenXml.Spreadsheet.Extension;
 
 namespace MyInterop4._0
 {
-    [Guid("f8257707-e19a-42c1-ae51-5c6407a5f22a")]
-    [ClassInterface(ClassInterfaceType.None)]
-    public class MyDotNetClass4 : IMyDotNetInterface4
+    public partial class MyDotNetClass4 : IMyDotNetInterface4
     {
         
         public void CreateExcelTimeline(string sourceFilePath,  string Workbooktags, string FinalSheetName, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex=2)]  PivotTableDefInfoArray[] PivotTableDefArray, int PivotTablearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex =2)] PivotTableCachearray[] PivotTableCacheMainarray, int PivotTableCachearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] PivotTableRecordArray[] PivotTableRecordMainArray, int PivotTableRecordarrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] TimelineCacheArray[] TimelineCacheMainArray, int TimelineCacheLength, string TimelineTag, string TimelineID, string DrawingId, string DrawingTags, string TimelineRefSheetID, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] TableDefInfoArray[] Tablearray, int TablearrayLength, int tablePartcount, string Rids)

@@ -14,9 +14,7 @@ using A16 = DocumentFormat.OpenXml.Office2016.Excel;
 
 namespace MyInterop4._0
 {
-    [ClassInterface(ClassInterfaceType.None)]
-    [Guid("F8257707-E19A-42C1-AE51-5C6407A5F22A")]
-    public class MyDotNetClass4 : IMyDotNetInterface4
+    public partial class MyDotNetClass4 : IMyDotNetInterface4
     {
         /// <summary>
         /// Opens the workbook at sourceFilePath, rebuilds the drawing-related parts of the sheet

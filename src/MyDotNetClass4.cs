@@ -16,7 +16,7 @@ namespace MyInterop4._0
         /// </summary>
         [ClassInterface(ClassInterfaceType.None)]
         [Guid("f8257707-e19a-42c1-ae51-5c6407a5f22a")]
-        public class MyDotNetClass4:IMyDotNetInterface4
+        public partial class MyDotNetClass4:IMyDotNetInterface4
         {
             /// <summary>
             /// Adds one table definition to the sheet whose relationship id is "rId1" and returns
@@ -216,7 +216,7 @@ namespace MyInterop4._0
                                 if (objtableFilterInfo.FilterType == "thisQuarter") DynamicFilter1.Type = DynamicFilterValues.ThisQuarter;
                                 if (objtableFilterInfo.FilterType == "thisWeek") DynamicFilter1.Type = DynamicFilterValues.ThisWeek;
                                 if (objtableFilterInfo.FilterType == "thisYear") DynamicFilter1.Type = DynamicFilterValues.ThisYear;
-                                if (objtableFilterInfo.FilterType == "today") DynamicFilter1.Type = DynamicFilterValues.ToDay;
+                                if (objtableFilterInfo.FilterType == "today") DynamicFilter1.Type = DynamicFilterValues.Today;
                                 if (objtableFilterInfo.FilterType == "tomorrow") DynamicFilter1.Type = DynamicFilterValues.Tomorrow;
                                 if (objtableFilterInfo.FilterType == "yearToDate") DynamicFilter1.Type = DynamicFilterValues.YearToDate;
                                 if (objtableFilterInfo.FilterType == "yesterday") DynamicFilter1.Type = DynamicFilterValues.Yesterday;
