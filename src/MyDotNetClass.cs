@@ -318,6 +318,64 @@ namespace MyInterop4._0
             {
             }
         }
+
+        /// <summary>
+        /// Adds a drawing part holding the prepared equation shapes under DrawingRels to a sheet
+        /// that has no drawing yet, and a drawing element that refers to it. Errors are written to
+        /// the console.
+        /// </summary>
+        public void CreateEquations(string filePath, string DrawingTags, string DrawingRels, string FinalSheetName)
+        {
+            try
+            {
+                using (SpreadsheetDocument spreadsheetDocument = SpreadsheetDocument.Open(filePath, true))
+                {
+                    WorkbookPart workbookPart = spreadsheetDocument.WorkbookPart;
+                    Sheets firstChild = workbookPart.Workbook.GetFirstChild<Sheets>();
+                    Sheet sheet = firstChild.Elements<Sheet>().FirstOrDefault((Sheet s) => s.Name == FinalSheetName);
+                    WorksheetPart worksheetPart = (WorksheetPart)workbookPart.GetPartById(sheet.Id);
+                    DrawingsPart drawingsPart = worksheetPart.AddNewPart<DrawingsPart>(DrawingRels);
+                    using (StreamWriter streamWriter = new StreamWriter(drawingsPart.GetStream()))
+                    {
+                        streamWriter.Write(DrawingTags);
+                    }
+                    worksheetPart.Worksheet.Append(new Drawing() { Id = DrawingRels });
+                    worksheetPart.Worksheet.Save();
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Error: " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Replaces the content of the sheet's existing drawing part DrawingRels with the prepared
+        /// XML, which holds the objects already drawn and the equation shapes. The part's charts
+        /// and images stay related. Errors are written to the console.
+        /// </summary>
+        public void CreateEquationsWithObject(string filePath, string DrawingTags, string DrawingRels, string FinalSheetName)
+        {
+            try
+            {
+                using (SpreadsheetDocument spreadsheetDocument = SpreadsheetDocument.Open(filePath, true))
+                {
+                    WorkbookPart workbookPart = spreadsheetDocument.WorkbookPart;
+                    Sheets firstChild = workbookPart.Workbook.GetFirstChild<Sheets>();
+                    Sheet sheet = firstChild.Elements<Sheet>().FirstOrDefault((Sheet s) => s.Name == FinalSheetName);
+                    WorksheetPart worksheetPart = (WorksheetPart)workbookPart.GetPartById(sheet.Id);
+                    DrawingsPart drawingsPart = (DrawingsPart)worksheetPart.GetPartById(DrawingRels);
+                    using (StreamWriter streamWriter = new StreamWriter(drawingsPart.GetStream(FileMode.Create, FileAccess.Write)))
+                    {
+                        streamWriter.Write(DrawingTags);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Error: " + e.Message);
+            }
+        }
     }
 
     public struct TableColInfo
