@@ -7,6 +7,8 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml;
 using System.Data;
 using System.IO;
+using X14 = DocumentFormat.OpenXml.Office2010.Excel;
+using Xm = DocumentFormat.OpenXml.Office.Excel;
 
 namespace MyInterop4._0
 {
@@ -317,6 +319,106 @@ namespace MyInterop4._0
             catch (Exception)
             {
             }
+        }
+
+        /// <summary>
+        /// Writes one x14:sparklineGroup for each of the first arrayLengt entries into a single
+        /// sparklineGroups extension of the named sheet's extLst, made when the sheet has none.
+        /// Errors are written to the console.
+        /// </summary>
+        public void CreateSparklines(string filePath, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] sparkLineInfo[] array, int arrayLengt, string FinalSheetName)
+        {
+            try
+            {
+                using (SpreadsheetDocument spreadsheetDocument = SpreadsheetDocument.Open(filePath, true))
+                {
+                    WorkbookPart workbookPart = spreadsheetDocument.WorkbookPart;
+                    Sheets firstChild = workbookPart.Workbook.GetFirstChild<Sheets>();
+                    Sheet sheet = firstChild.Elements<Sheet>().FirstOrDefault((Sheet s) => s.Name == FinalSheetName);
+                    WorksheetPart worksheetPart = (WorksheetPart)workbookPart.GetPartById(sheet.Id);
+
+                    X14.SparklineGroups sparklineGroups = new X14.SparklineGroups();
+                    for (int i = 0; i < arrayLengt; i++)
+                    {
+                        sparkLineInfo info = array[i];
+                        X14.SparklineGroup sparklineGroup = new X14.SparklineGroup();
+                        if (info.type == "line") sparklineGroup.Type = X14.SparklineTypeValues.Line;
+                        if (info.type == "column") sparklineGroup.Type = X14.SparklineTypeValues.Column;
+                        if (info.type == "stacked") sparklineGroup.Type = X14.SparklineTypeValues.Stacked;
+                        if (info.minAxisType == "individual") sparklineGroup.MinAxisType = X14.SparklineAxisMinMaxValues.Individual;
+                        if (info.minAxisType == "group") sparklineGroup.MinAxisType = X14.SparklineAxisMinMaxValues.Group;
+                        if (info.minAxisType == "custom")
+                        {
+                            sparklineGroup.MinAxisType = X14.SparklineAxisMinMaxValues.Custom;
+                            sparklineGroup.ManualMin = info.manualMin;
+                        }
+                        if (info.maxAxisType == "individual") sparklineGroup.MaxAxisType = X14.SparklineAxisMinMaxValues.Individual;
+                        if (info.maxAxisType == "group") sparklineGroup.MaxAxisType = X14.SparklineAxisMinMaxValues.Group;
+                        if (info.maxAxisType == "custom")
+                        {
+                            sparklineGroup.MaxAxisType = X14.SparklineAxisMinMaxValues.Custom;
+                            sparklineGroup.ManualMax = info.manualMax;
+                        }
+                        if (info.displayEmptyCellsAs == "gap") sparklineGroup.DisplayEmptyCellsAs = X14.DisplayBlanksAsValues.Gap;
+                        if (info.displayEmptyCellsAs == "zero") sparklineGroup.DisplayEmptyCellsAs = X14.DisplayBlanksAsValues.Zero;
+                        if (info.displayEmptyCellsAs == "span") sparklineGroup.DisplayEmptyCellsAs = X14.DisplayBlanksAsValues.Span;
+                        // Flags are written only when true; false is the schema default.
+                        if (info.first) sparklineGroup.First = true;
+                        if (info.last) sparklineGroup.Last = true;
+                        if (info.low) sparklineGroup.Low = true;
+                        if (info.high) sparklineGroup.High = true;
+                        if (info.negative) sparklineGroup.Negative = true;
+                        if (info.markers) sparklineGroup.Markers = true;
+                        if (info.displayXAxis) sparklineGroup.DisplayXAxis = true;
+                        if (info.ReverseDirection) sparklineGroup.RightToLeft = true;
+
+                        // The colours follow the schema's order. Each is rgb when its b-flag is
+                        // set, else theme and tint.
+                        sparklineGroup.Append(
+                            SparklineColor<X14.SeriesColor>(info.bcolorSeriesRgb, info.colorSeriesRgb, info.colorSeriesTheme, info.colorSeriesTint),
+                            SparklineColor<X14.NegativeColor>(info.bcolorNegativeRgb, info.colorNegativeRgb, info.colorNegativeTheme, info.colorNegativeTint),
+                            SparklineColor<X14.AxisColor>(info.bcolorAxisRgb, info.colorAxisRgb, info.colorAxisTheme, info.colorAxisTint),
+                            SparklineColor<X14.MarkersColor>(info.bcolorMarkersRgb, info.colorMarkersRgb, info.colorMarkersTheme, info.colorMarkersTint),
+                            SparklineColor<X14.FirstMarkerColor>(info.bcolorFirstRgb, info.colorFirstRgb, info.colorFirstTheme, info.colorFirstTint),
+                            SparklineColor<X14.LastMarkerColor>(info.bcolorLastRgb, info.colorLastRgb, info.colorLastTheme, info.colorLastTint),
+                            SparklineColor<X14.HighMarkerColor>(info.bcolorHighRgb, info.colorHighRgb, info.colorHighTheme, info.colorHighTint),
+                            SparklineColor<X14.LowMarkerColor>(info.bcolorLowRgb, info.colorLowRgb, info.colorLowTheme, info.colorLowTint));
+
+                        // SheetRef is the data range and Location the cell that shows the line.
+                        X14.Sparkline sparkline = new X14.Sparkline();
+                        sparkline.Append(new Xm.Formula(info.SheetRef), new Xm.ReferenceSequence(info.Location));
+                        sparklineGroup.Append(new X14.Sparklines(sparkline));
+                        sparklineGroups.Append(sparklineGroup);
+                    }
+
+                    WorksheetExtension extension = new WorksheetExtension() { Uri = array[0].extUri };
+                    extension.AddNamespaceDeclaration("x14", array[0].extXmlns);
+                    extension.Append(sparklineGroups);
+                    // The sheet keeps a single extLst: an existing one takes the new extension.
+                    WorksheetExtensionList extensionList = worksheetPart.Worksheet.GetFirstChild<WorksheetExtensionList>();
+                    if (extensionList == null)
+                        extensionList = worksheetPart.Worksheet.AppendChild(new WorksheetExtensionList());
+                    extensionList.Append(extension);
+                    worksheetPart.Worksheet.Save();
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("Error: " + e.Message);
+            }
+        }
+
+        private static T SparklineColor<T>(bool isRgb, string rgb, int theme, double tint) where T : X14.ColorType, new()
+        {
+            T color = new T();
+            if (isRgb)
+                color.Rgb = rgb;
+            else
+            {
+                color.Theme = (uint)theme;
+                color.Tint = tint;
+            }
+            return color;
         }
 
         /// <summary>
