@@ -1,0 +1,50 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+using Xunit;
+using static MyInterop4._0.Tests.Workbooks;
+
+namespace MyInterop4._0.Tests
+{
+    /// <summary>Equations, form controls and background images, which sit beside a sheet's drawing.</summary>
+    public class DrawingTests
+    {
+        const string Mc = "http://schemas.openxmlformats.org/markup-compatibility/2006";
+        static readonly string EquationShape = "<mc:AlternateContent xmlns:mc=\"" + Mc + "\"><mc:Choice xmlns:a14=\"http://schemas.microsoft.com/office/drawing/2010/main\" Requires=\"a14\"><xdr:sp macro=\"\" textlink=\"\"><xdr:txBody><a:bodyPr/><a:p><a14:m><m:oMathPara xmlns:m=\"http://schemas.openxmlformats.org/officeDocument/2006/math\"><m:oMath><m:r><m:t>x=2</m:t></m:r></m:oMath></m:oMathPara></a14:m></a:p></xdr:txBody></xdr:sp></mc:Choice></mc:AlternateContent>";
+
+        [Fact]
+        public void CreateEquations_AddsDrawingPartAndOneDrawingElement()
+        {
+            string path = New("Sheet1");
+            string drawing = DrawingXml(EquationShape);
+            Lib.CreateEquations(path, drawing, "rId3", "Sheet1");
+
+            using (var doc = SpreadsheetDocument.Open(path, false))
+            {
+                WorksheetPart ws = Sheet(doc, "Sheet1");
+                Drawing element = Assert.Single(ws.Worksheet.Elements<Drawing>());
+                Assert.Equal(drawing, Text((DrawingsPart)ws.GetPartById(element.Id)));
+            }
+        }
+
+        [Fact]
+        public void CreateEquationsWithObject_ReplacesTheChartsDrawingAndKeepsTheChart()
+        {
+            string path = New("Sheet1");
+            Chart(path, "Sheet1", DrawingXml(ChartAnchor), "rId2", new[] { OneChart() });
+            string drawing = DrawingXml(ChartAnchor + EquationShape);
+            Lib.CreateEquationsWithObject(path, drawing, "rId2", "Sheet1");
+
+            using (var doc = SpreadsheetDocument.Open(path, false))
+            {
+                WorksheetPart ws = Sheet(doc, "Sheet1");
+                Assert.Equal("rId2", Assert.Single(ws.Worksheet.Elements<Drawing>()).Id.Value);
+                var drawingsPart = (DrawingsPart)ws.GetPartById("rId2");
+                Assert.Equal(drawing, Text(drawingsPart));
+                Assert.IsType<ChartPart>(drawingsPart.GetPartById("rId1"));
+            }
+        }
+    }
+}
