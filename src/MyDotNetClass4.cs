@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
+using System.Globalization;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
@@ -99,6 +100,10 @@ namespace MyInterop4._0
                                 ColorFilter colorFilter1 = new ColorFilter();
                                 if (objtableFilterInfo.ColorFilter_CellVal == false)
                                     colorFilter1.CellColor = (BooleanValue)objtableFilterInfo.ColorFilter_CellVal;
+                                // A cell-colour filter takes its dxfId from CellColorFilter_dxfId,
+                                // a font-colour filter (cellColor="0") from fontColorFilter_dxfId.
+                                colorFilter1.FormatId = Convert.ToUInt32(objtableFilterInfo.ColorFilter_CellVal ? objtableFilterInfo.CellColorFilter_dxfId : objtableFilterInfo.fontColorFilter_dxfId);
+                                filterColumn.Append(colorFilter1);
                             }
                             // An icon-set name not listed below leaves IconSet unset, but the
                             // iconFilter is still appended with only its IconId.
@@ -163,14 +168,15 @@ namespace MyInterop4._0
                                     filterColumn.Append(customFilters1);
                                 }
                             }
-                            // Top10 is emitted only for a non-zero filter value. Val, Top and
-                            // Percent are each written only when non-zero or true.
+                            // Top10 is emitted only for a non-zero filter value. Val and Percent
+                            // are each written only when non-zero or true; Top is always written,
+                            // since the schema's default is top="1" and a bottom filter needs "0".
                             if (objtableFilterInfo.Top10_FilterVal != 0)
                             {
                                 Top10 top101 = new Top10();
                                 if (objtableFilterInfo.Top10_Val != 0) top101.Val = (DoubleValue)(double)(objtableFilterInfo.Top10_Val);
                                 if (objtableFilterInfo.Top10_FilterVal != 0) top101.FilterValue = (DoubleValue)(double)(objtableFilterInfo.Top10_FilterVal);
-                                if (objtableFilterInfo.Top10_top == true) top101.Top = (BooleanValue)objtableFilterInfo.Top10_top;
+                                top101.Top = (BooleanValue)objtableFilterInfo.Top10_top;
                                 if (objtableFilterInfo.ispercentOrnum == true) top101.Percent = (BooleanValue)objtableFilterInfo.ispercentOrnum;
                                 filterColumn.Append(top101);
                             }
@@ -220,11 +226,10 @@ namespace MyInterop4._0
                                 if (objtableFilterInfo.FilterType == "tomorrow") DynamicFilter1.Type = DynamicFilterValues.Tomorrow;
                                 if (objtableFilterInfo.FilterType == "yearToDate") DynamicFilter1.Type = DynamicFilterValues.YearToDate;
                                 if (objtableFilterInfo.FilterType == "yesterday") DynamicFilter1.Type = DynamicFilterValues.Yesterday;
-                                // Convert.ToUInt32 accepts only whole non-negative numbers in
-                                // range. For example, "3.5" raises FormatException and "-1" raises
-                                // OverflowException, and either makes the whole call return false.
-                                if (objtableFilterInfo.DynamicFilter_val.Length != 0) DynamicFilter1.Val = (DoubleValue)Convert.ToUInt32(objtableFilterInfo.DynamicFilter_val);
-                                if (objtableFilterInfo.DynamicFilterMaxVal.Length != 0) DynamicFilter1.MaxVal = (DoubleValue)Convert.ToUInt32(objtableFilterInfo.DynamicFilterMaxVal);
+                                // Both values are doubles, read culture-invariantly, so "3.5"
+                                // gives val="3.5".
+                                if (objtableFilterInfo.DynamicFilter_val.Length != 0) DynamicFilter1.Val = (DoubleValue)Convert.ToDouble(objtableFilterInfo.DynamicFilter_val, CultureInfo.InvariantCulture);
+                                if (objtableFilterInfo.DynamicFilterMaxVal.Length != 0) DynamicFilter1.MaxVal = (DoubleValue)Convert.ToDouble(objtableFilterInfo.DynamicFilterMaxVal, CultureInfo.InvariantCulture);
 
                                 filterColumn.Append(DynamicFilter1);
                             }
@@ -248,10 +253,11 @@ namespace MyInterop4._0
                             if (tabinfo.sortBy=="icon") sortCondition1.SortBy = SortByValues.Icon;
                             if (tabinfo.sortBy=="value") sortCondition1.SortBy = SortByValues.Value;
                             sortCondition1.Reference = (StringValue)tabinfo.sortCondition_ref;
-                            // Descending is written only when sortCondition_dxfId is non-zero and
-                            // the flag is true.
+                            // Descending is written whenever the flag is true, and the dxfId of a
+                            // colour sort whenever sortCondition_dxfId is non-zero.
                             if (tabinfo.sortCondition_dxfId != 0)
-                                if (tabinfo.sort_Desending == true) sortCondition1.Descending = (BooleanValue)tabinfo.sort_Desending;
+                                sortCondition1.FormatId = (uint)tabinfo.sortCondition_dxfId;
+                            if (tabinfo.sort_Desending == true) sortCondition1.Descending = (BooleanValue)tabinfo.sort_Desending;
                             sortState1.Append(sortCondition1);
                             table.Append(sortState1);
                         }
