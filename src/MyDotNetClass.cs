@@ -221,7 +221,8 @@ namespace MyInterop4._0
         /// <summary>
         /// Inserts a background-image element into the named sheet's XML and adds the PNG under the
         /// given relationship id. The element goes right after pageMargins when the sheet has no
-        /// drawing or legacyDrawing. Otherwise it goes at a fixed offset after the last of those.
+        /// drawing or legacyDrawing. Otherwise it goes right after the last of those, or before
+        /// the end of the worksheet when the sheet has none of them.
         /// The unprefixed-margins case uses the second tag string, the others the first. Errors are
         /// swallowed.
         /// </summary>
@@ -241,7 +242,8 @@ namespace MyInterop4._0
                     {
                         text = streamReader.ReadToEnd();
                     }
-                    int num = text.LastIndexOf("</worksheet>");
+                    // The worksheet's end tag, in the plain or the "x:" prefixed form.
+                    int num = Math.Max(text.LastIndexOf("</worksheet>"), text.LastIndexOf("</x:worksheet>"));
 
                     int num2 = text.LastIndexOf("<x:drawing");
                     int num3 = text.LastIndexOf("<x:legacyDrawing");
@@ -281,9 +283,8 @@ namespace MyInterop4._0
                     }
                     else if (num2 > 0 && num3 == -1)
                     {
-                        // 28 is a fixed character count past the start of <x:drawing, so the
-                        // insert lands correctly only when that element is exactly that long.
-                        num2 += 28;
+                        // The insert goes right after the end of the self-closing drawing element.
+                        num2 = text.IndexOf("/>", num2) + 2;
                         string text2 = sheetPartBackgroundImageTag;
                         text = text.Insert(num2, text2);
                         using (StreamWriter streamWriter = new StreamWriter(worksheetPart.GetStream(FileMode.Create)))
@@ -294,9 +295,9 @@ namespace MyInterop4._0
                     }
                     else
                     {
-                        // Reached also when no legacyDrawing exists (num3 is -1), giving an insert
-                        // at offset 32; 33 is a fixed length past <x:legacyDrawing.
-                        num3 += 33;
+                        // The insert goes right after the end of the legacyDrawing element, or
+                        // before </worksheet> when the sheet has none of these elements.
+                        num3 = num3 == -1 ? num : text.IndexOf("/>", num3) + 2;
                         string text2 = sheetPartBackgroundImageTag;
                         text = text.Insert(num3, text2);
                         using (StreamWriter streamWriter = new StreamWriter(worksheetPart.GetStream(FileMode.Create)))

@@ -46,5 +46,55 @@ namespace MyInterop4._0.Tests
                 Assert.IsType<ChartPart>(drawingsPart.GetPartById("rId1"));
             }
         }
+
+        /// <summary>Inserts a picture tag into Sheet1 and returns the saved sheet, which must parse.</summary>
+        static XElement Background(string path)
+        {
+            string tag = "<x:picture xmlns:r=\"" + R + "\" r:id=\"rId8\"/>";
+            Lib.createBackgroundImg(path, "Sheet1", tag, "rId8", TempFile(Png), tag);
+            using (var doc = SpreadsheetDocument.Open(path, false))
+            {
+                WorksheetPart ws = Sheet(doc, "Sheet1");
+                XElement sheet = Xml(ws);
+                var image = (ImagePart)ws.GetPartById((string)sheet.Element(X + "picture").Attribute(R + "id"));
+                using (var stream = new MemoryStream())
+                {
+                    image.GetStream().CopyTo(stream);
+                    Assert.Equal(Png, stream.ToArray());
+                }
+                return sheet;
+            }
+        }
+
+        [Fact]
+        public void CreateBackgroundImg_PutsPictureAfterPageMargins()
+        {
+            string path = New("Sheet1");
+            using (var doc = SpreadsheetDocument.Open(path, true))
+                Sheet(doc, "Sheet1").Worksheet.Append(new PageMargins { Left = 0.7, Right = 0.7, Top = 0.75, Bottom = 0.75, Header = 0.3, Footer = 0.3 });
+
+            XElement sheet = Background(path);
+
+            Assert.Equal(X + "pageMargins", sheet.Element(X + "picture").ElementsBeforeSelf().Last().Name);
+        }
+
+        [Fact]
+        public void CreateBackgroundImg_PutsPictureAfterADrawing()
+        {
+            string path = New("Sheet1");
+            Chart(path, "Sheet1", DrawingXml(""), "rId2");
+
+            XElement sheet = Background(path);
+
+            Assert.Equal(X + "drawing", sheet.Element(X + "picture").ElementsBeforeSelf().Last().Name);
+        }
+
+        [Fact]
+        public void CreateBackgroundImg_EndsASheetWithoutMarginsOrDrawing()
+        {
+            XElement sheet = Background(New("Sheet1"));
+
+            Assert.Equal(X + "picture", sheet.Elements().Last().Name);
+        }
     }
 }
