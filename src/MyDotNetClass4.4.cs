@@ -696,6 +696,7 @@ namespace MyInterop4._0
                         {
                             var alternatecontentobject = new AlternateContent();
                             alternatecontentobject.InnerXml = formcontrol;
+                            worksheetPart.Worksheet.Append(alternatecontentobject);
                         }
 
                         // Form control properties become worksheet parts under the given Rid,
@@ -1055,6 +1056,7 @@ namespace MyInterop4._0
                         {
                             var alternatecontentobject = new AlternateContent();
                             alternatecontentobject.InnerXml = formcontrol;
+                            worksheetPart.Worksheet.Append(alternatecontentobject);
                         }
 
                         for (int k = 0; k < vecFormControlTagSize; k++)

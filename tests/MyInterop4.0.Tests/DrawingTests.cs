@@ -47,6 +47,24 @@ namespace MyInterop4._0.Tests
             }
         }
 
+        [Fact]
+        public void CreateExcelChart_WritesFormControlMarkupAndItsProperties()
+        {
+            string path = New("Sheet1");
+            string control = "<mc:Choice xmlns:mc=\"" + Mc + "\" xmlns:x14=\"http://schemas.microsoft.com/office/spreadsheetml/2009/9/main\" Requires=\"x14\"><x:controls xmlns:x=\"" + X + "\" xmlns:r=\"" + R + "\"><mc:AlternateContent><mc:Choice Requires=\"x14\"><x:control shapeId=\"1025\" r:id=\"rId5\" name=\"Check Box 1\"><x:controlPr defaultSize=\"0\" autoPict=\"0\"/></x:control></mc:Choice></mc:AlternateContent></x:controls></mc:Choice>";
+            const string properties = Decl + "<formControlPr xmlns=\"http://schemas.microsoft.com/office/spreadsheetml/2009/9/main\" objectType=\"CheckBox\" checked=\"Checked\"/>";
+            Chart(path, "Sheet1", DrawingXml(""), "rId2", formControlTag: control, formControls: new[] { new vecFormControlTag { Rid = "rId5", formcontroltags = properties } });
+
+            using (var doc = SpreadsheetDocument.Open(path, false))
+            {
+                WorksheetPart ws = Sheet(doc, "Sheet1");
+                XElement alternate = Xml(ws).Elements(XName.Get("AlternateContent", Mc)).Single();
+                XElement checkBox = alternate.Descendants(X + "control").Single();
+                Assert.Equal("Check Box 1", (string)checkBox.Attribute("name"));
+                Assert.Equal(properties, Text((ControlPropertiesPart)ws.GetPartById((string)checkBox.Attribute(R + "id"))));
+            }
+        }
+
         /// <summary>Inserts a picture tag into Sheet1 and returns the saved sheet, which must parse.</summary>
         static XElement Background(string path)
         {
