@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using DocumentFormat.OpenXml.Packaging;
@@ -74,12 +73,7 @@ namespace MyInterop4._0.Tests
             {
                 WorksheetPart ws = Sheet(doc, "Sheet1");
                 XElement sheet = Xml(ws);
-                var image = (ImagePart)ws.GetPartById((string)sheet.Element(X + "picture").Attribute(R + "id"));
-                using (var stream = new MemoryStream())
-                {
-                    image.GetStream().CopyTo(stream);
-                    Assert.Equal(Png, stream.ToArray());
-                }
+                Assert.Equal(Png, ReadAll((ImagePart)ws.GetPartById((string)sheet.Element(X + "picture").Attribute(R + "id"))));
                 return sheet;
             }
         }

@@ -289,14 +289,5 @@ namespace MyInterop4._0.Tests
             using (var doc = SpreadsheetDocument.Open(path, false))
                 return string.Join("\n", doc.GetAllParts().Select(p => p.Uri + " " + Text(p)));
         }
-
-        static byte[] ReadAll(OpenXmlPart part)
-        {
-            using (var stream = new System.IO.MemoryStream())
-            {
-                part.GetStream().CopyTo(stream);
-                return stream.ToArray();
-            }
-        }
     }
 }

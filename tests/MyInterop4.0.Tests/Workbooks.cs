@@ -71,6 +71,15 @@ namespace MyInterop4._0.Tests
 
         public static XElement Xml(OpenXmlPart part) => XDocument.Parse(Text(part)).Root;
 
+        public static byte[] ReadAll(OpenXmlPart part)
+        {
+            using (var stream = new MemoryStream())
+            {
+                part.GetStream().CopyTo(stream);
+                return stream.ToArray();
+            }
+        }
+
         public static void Chart(string path, string sheet, string drawingXml, string drawingRid, VecChartInfoo[] charts = null, chartImg[] images = null,
             string workbookXml = "", ExternalLinkInfo[] links = null, string formControlTag = "", vecFormControlTag[] formControls = null)
         {
