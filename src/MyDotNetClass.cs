@@ -17,11 +17,12 @@ namespace MyInterop4._0
         /// <summary>
         /// Adds pivot tables to the named sheet of an existing workbook from caller-prepared XML.
         /// The i-th pivot definition is paired with the i-th cache and the i-th record set only;
-        /// entries beyond the shorter array get no partner. Any exception is swallowed, so a
-        /// failure partway leaves whatever was already written and the caller is not told.
+        /// entries beyond the shorter array get no partner. On any exception the file is put back
+        /// as it was and the exception goes on to the caller.
         /// </summary>
-        public void CreatePivotTable(string sheetName, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] PivotTableDefInfoArray[] PivotTableDefArray, int PivotTablearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] PivotTableCachearray[] PivotTableCacheMainarray, int PivotTableCachearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] PivotTableRecordArray[] PivotTableRecordMainArray, int PivotTableRecordarrayLength, string sourcepath, string Workbooktagss, string connectionTag, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] workBookCacheIdRidInfo[] workBookCacheIdRidInfoArray, int SizeworkBookCacheIdRidInfo)
+        public void CreatePivotTable(string sheetName, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] PivotTableDefInfoArray[] PivotTableDefArray, int PivotTablearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 4)] PivotTableCachearray[] PivotTableCacheMainarray, int PivotTableCachearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 6)] PivotTableRecordArray[] PivotTableRecordMainArray, int PivotTableRecordarrayLength, string sourcepath, string Workbooktagss, string connectionTag, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 11)] workBookCacheIdRidInfo[] workBookCacheIdRidInfoArray, int SizeworkBookCacheIdRidInfo)
         {
+            byte[] original = File.ReadAllBytes(sourcepath);
             try
             {
                 using (SpreadsheetDocument spreadsheetDocument = SpreadsheetDocument.Open(sourcepath, true))
@@ -54,10 +55,9 @@ namespace MyInterop4._0
                                 }
                                 if (num > 0)
                                 {
-                                    // The prefixed form is matched with a space before />, so a
-                                    // prefixed calcPr written as "/> without the space is not
-                                    // found here.
-                                    int num3 = text2.IndexOf("\" />", num);
+                                    // The value ends at its closing quote, whether the element
+                                    // ends in "/> or " />.
+                                    int num3 = text2.IndexOf("\"", num + 18);
                                     // 18 is the length of <x:calcPr calcId=" ; if both spellings
                                     // exist, this later assignment wins.
                                     text3 = text2.Substring(num + 18, num3 - num - 18);
@@ -114,19 +114,17 @@ namespace MyInterop4._0
                     string text5 = connectionTag;
                     if (text5.Length > 0)
                     {
-                        // The connections part always gets this fixed relationship id, so calling
-                        // this twice on the same file with a connection string would request a
-                        // duplicate id.
+                        // A new connections part gets this fixed relationship id; a workbook that
+                        // already has one keeps it, and its content is replaced.
                         string relationshipId = "Rid801";
-                        ConnectionsPart connectionsPart2 = workbookPart.AddNewPart<ConnectionsPart>(relationshipId);
-                        using (StreamWriter streamWriter = new StreamWriter((connectionsPart2).GetStream()))
+                        ConnectionsPart connectionsPart2 = workbookPart.ConnectionsPart ?? workbookPart.AddNewPart<ConnectionsPart>(relationshipId);
+                        using (StreamWriter streamWriter = new StreamWriter((connectionsPart2).GetStream(FileMode.Create)))
                         {
                             streamWriter.Write(text5);
                         }
                     }
                     Sheets firstChild = workbookPart.Workbook.GetFirstChild<Sheets>();
-                    // sheet is null when no sheet has this name; the next line then throws and the
-                    // catch hides it.
+                    // sheet is null when no sheet has this name; the next line then throws.
                     Sheet sheet = firstChild.Elements<Sheet>().FirstOrDefault((Sheet s) => s.Name == sheetName);
                     WorksheetPart worksheetPart = (WorksheetPart)workbookPart.GetPartById(sheet.Id);
                     for (int i = 0; i < PivotTablearrayLength; i++)
@@ -184,16 +182,21 @@ namespace MyInterop4._0
             }
             catch (Exception )
             {
+                // The file is put back as it was and the error goes on to the caller.
+                File.WriteAllBytes(sourcepath, original);
+                throw;
             }
         }
 
         /// <summary>
         /// Replaces the whole workbook part with the given XML when it is not empty. The sheet
         /// lookup only resolves the part and changes nothing; the OLE array, image and file
-        /// arguments are not used here. Exceptions are swallowed.
+        /// arguments are not used here. On any exception the file is put back as it was and the
+        /// exception goes on to the caller.
         /// </summary>
-        public void CreateOLE(string sheetName, string sourceFilePath, string Workbooktags, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] vecOLEObjectInfo[] vecOLEObjectInfoArray, int vecOLEObjectInfoLen, string image, string file)
+        public void CreateOLE(string sheetName, string sourceFilePath, string Workbooktags, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 4)] vecOLEObjectInfo[] vecOLEObjectInfoArray, int vecOLEObjectInfoLen, string image, string file)
         {
+            byte[] original = File.ReadAllBytes(sourceFilePath);
             try
             {
                 using (SpreadsheetDocument spreadsheetDocument = SpreadsheetDocument.Open(sourceFilePath, true))
@@ -215,19 +218,24 @@ namespace MyInterop4._0
             }
             catch (Exception)
             {
+                // The file is put back as it was and the error goes on to the caller.
+                File.WriteAllBytes(sourceFilePath, original);
+                throw;
             }
         }
 
         /// <summary>
         /// Inserts a background-image element into the named sheet's XML and adds the PNG under the
-        /// given relationship id. The element goes right after pageMargins when the sheet has no
-        /// drawing or legacyDrawing. Otherwise it goes right after the last of those, or before
-        /// the end of the worksheet when the sheet has none of them.
-        /// The unprefixed-margins case uses the second tag string, the others the first. Errors are
-        /// swallowed.
+        /// given relationship id. When the sheet has pageMargins and no drawing or legacyDrawing,
+        /// the element goes after pageMargins and what follows it, before the first element that
+        /// the schema puts after the picture. Otherwise it goes right after the last drawing or
+        /// legacyDrawing, or before the end of the worksheet when the sheet has none of them.
+        /// The unprefixed-margins case uses the second tag string, the others the first. On any
+        /// exception the file is put back as it was and the exception goes on to the caller.
         /// </summary>
         public void createBackgroundImg(string sourcefile, string sheetName, string sheetPartBackgroundImageTag, string sheetBackgroundImageRid, string BackgroundImag, string sheetPartBackgroundImageTag1)
         {
+            byte[] original = File.ReadAllBytes(sourcefile);
             try
             {
                 using (SpreadsheetDocument spreadsheetDocument = SpreadsheetDocument.Open(sourcefile, true))
@@ -253,13 +261,11 @@ namespace MyInterop4._0
                     if (num5 > 0 && num2 == -1 && num3 == -1)
                     {
                         string text2 = sheetPartBackgroundImageTag1;
-                        // 12 is the length of <pageMargins; the search finds the end of that
-                        // self-closing element.
-                        int num6 = text.IndexOf("/>", num5 + 12);
+                        int num6 = PictureFollowerIndex(text, num5, num);
 
                         if (num6 > 0)
                         {
-                            text = text.Insert(num6 + 2, text2);
+                            text = text.Insert(num6, text2);
                             using (StreamWriter streamWriter = new StreamWriter(worksheetPart.GetStream(FileMode.Create)))
                             {
                                 streamWriter.Write(text);
@@ -270,11 +276,10 @@ namespace MyInterop4._0
                     else if (num4 > 0 && num2 == -1 && num3 == -1)
                     {
                         string text2 = sheetPartBackgroundImageTag;
-                        // 14 is the length of <x:pageMargins.
-                        int num7 = text.IndexOf("/>", num4 + 14);
+                        int num7 = PictureFollowerIndex(text, num4, num);
                         if (num7 > 0)
                         {
-                            text = text.Insert(num7 + 2, text2);
+                            text = text.Insert(num7, text2);
                             using (StreamWriter streamWriter = new StreamWriter(worksheetPart.GetStream(FileMode.Create)))
                             {
                                 streamWriter.Write(text);
@@ -311,7 +316,7 @@ namespace MyInterop4._0
                     // The image part is always typed as PNG whatever the file holds; its id must
                     // equal the r:id in the inserted tag.
                     ImagePart imagePart2 = worksheetPart.AddImagePart(ImagePartType.Png, text4);
-                    using (FileStream fileStream = new FileStream(text3, FileMode.Open))
+                    using (FileStream fileStream = new FileStream(text3, FileMode.Open, FileAccess.Read))
                     {
                         imagePart2.FeedData(fileStream);
                     }
@@ -319,16 +324,38 @@ namespace MyInterop4._0
             }
             catch (Exception)
             {
+                // The file is put back as it was and the error goes on to the caller.
+                File.WriteAllBytes(sourcefile, original);
+                throw;
             }
+        }
+
+        /// <summary>
+        /// The index of the first element from the given index on that the schema puts after
+        /// picture (oleObjects, controls, webPublishItems, tableParts, extLst, or the
+        /// AlternateContent that wraps the first two), plain or "x:" prefixed; end when none is.
+        /// </summary>
+        private static int PictureFollowerIndex(string text, int from, int end)
+        {
+            foreach (string name in new[] { "mc:AlternateContent", "oleObjects", "controls", "webPublishItems", "tableParts", "extLst" })
+                foreach (string tag in new[] { "<" + name, "<x:" + name })
+                {
+                    int index = text.IndexOf(tag, from);
+                    if (index > 0 && index < end)
+                        end = index;
+                }
+            return end;
         }
 
         /// <summary>
         /// Writes one x14:sparklineGroup for each of the first arrayLengt entries into a single
         /// sparklineGroups extension of the named sheet's extLst, made when the sheet has none.
-        /// Errors are written to the console.
+        /// Errors are written to the console; the file is put back as it was and the error goes on
+        /// to the caller.
         /// </summary>
         public void CreateSparklines(string filePath, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] sparkLineInfo[] array, int arrayLengt, string FinalSheetName)
         {
+            byte[] original = File.ReadAllBytes(filePath);
             try
             {
                 using (SpreadsheetDocument spreadsheetDocument = SpreadsheetDocument.Open(filePath, true))
@@ -406,6 +433,9 @@ namespace MyInterop4._0
             catch (Exception e)
             {
                 Console.WriteLine("Error: " + e.Message);
+                // The file is put back as it was and the error goes on to the caller.
+                File.WriteAllBytes(filePath, original);
+                throw;
             }
         }
 
@@ -425,10 +455,11 @@ namespace MyInterop4._0
         /// <summary>
         /// Adds a drawing part holding the prepared equation shapes under DrawingRels to a sheet
         /// that has no drawing yet, and a drawing element that refers to it. Errors are written to
-        /// the console.
+        /// the console; the file is put back as it was and the error goes on to the caller.
         /// </summary>
         public void CreateEquations(string filePath, string DrawingTags, string DrawingRels, string FinalSheetName)
         {
+            byte[] original = File.ReadAllBytes(filePath);
             try
             {
                 using (SpreadsheetDocument spreadsheetDocument = SpreadsheetDocument.Open(filePath, true))
@@ -449,16 +480,21 @@ namespace MyInterop4._0
             catch (Exception e)
             {
                 Console.WriteLine("Error: " + e.Message);
+                // The file is put back as it was and the error goes on to the caller.
+                File.WriteAllBytes(filePath, original);
+                throw;
             }
         }
 
         /// <summary>
         /// Replaces the content of the sheet's existing drawing part DrawingRels with the prepared
         /// XML, which holds the objects already drawn and the equation shapes. The part's charts
-        /// and images stay related. Errors are written to the console.
+        /// and images stay related. Errors are written to the console; the file is put back as it
+        /// was and the error goes on to the caller.
         /// </summary>
         public void CreateEquationsWithObject(string filePath, string DrawingTags, string DrawingRels, string FinalSheetName)
         {
+            byte[] original = File.ReadAllBytes(filePath);
             try
             {
                 using (SpreadsheetDocument spreadsheetDocument = SpreadsheetDocument.Open(filePath, true))
@@ -477,6 +513,9 @@ namespace MyInterop4._0
             catch (Exception e)
             {
                 Console.WriteLine("Error: " + e.Message);
+                // The file is put back as it was and the error goes on to the caller.
+                File.WriteAllBytes(filePath, original);
+                throw;
             }
         }
     }

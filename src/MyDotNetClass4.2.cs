@@ -13,8 +13,9 @@ namespace MyInterop4._0
 {
     public partial class MyDotNetClass4 : IMyDotNetInterface4
     {
-        public void CreateExcelSlicer(string destinationFilePath,string Workbooktags, string FinalSheetName, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] TableDefInfoArray[] Tablearray, int TablearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] SlicerCacheInfoArray[] SlicerCacheArray, int SlicerCacheArraylength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] SlicerInfoArray[] SlicerArray, int SlicerArraylength, string DrawingId, string DrawingTags,int tablePartcount,string Rids, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] PivotTableDefInfoArray[] PivotTableDefArray, int PivotTablearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] PivotTableCachearray[] PivotTableCacheMainarray, int PivotTableCachearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] PivotTableRecordArray[] PivotTableRecordMainArray, int PivotTableRecordarrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 10)] TimelineCacheArray[] TimelineCacheMainArray, int TimelineCacheLength, string TimelineTag, string TimelineID, string TimelineRefSheetID)
+        public void CreateExcelSlicer(string destinationFilePath,string Workbooktags, string FinalSheetName, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 4)] TableDefInfoArray[] Tablearray, int TablearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 6)] SlicerCacheInfoArray[] SlicerCacheArray, int SlicerCacheArraylength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 8)] SlicerInfoArray[] SlicerArray, int SlicerArraylength, string DrawingId, string DrawingTags,int tablePartcount,string Rids, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 14)] PivotTableDefInfoArray[] PivotTableDefArray, int PivotTablearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 16)] PivotTableCachearray[] PivotTableCacheMainarray, int PivotTableCachearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 18)] PivotTableRecordArray[] PivotTableRecordMainArray, int PivotTableRecordarrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 20)] TimelineCacheArray[] TimelineCacheMainArray, int TimelineCacheLength, string TimelineTag, string TimelineID, string TimelineRefSheetID)
         {
+            byte[] original = File.ReadAllBytes(destinationFilePath);
             try
             {
 
@@ -103,8 +104,7 @@ namespace MyInterop4._0
                             writer.Write(Workbooktags);
                     }
                     Sheets sheets = tempNewWBP.Workbook.GetFirstChild<Sheets>();
-                    // If no sheet has this name, Sh is null. The next line then throws, and the
-                    // exception is only logged by the catch below.
+                    // If no sheet has this name, Sh is null. The next line then throws.
                     Sheet Sh = sheets.Elements<Sheet>().FirstOrDefault(sht => sht.Name == FinalSheetName);
                     var newWorkSheetPart = (WorksheetPart)tempNewWBP.GetPartById(Sh.Id);
 
@@ -358,10 +358,11 @@ namespace MyInterop4._0
             }
             catch (Exception e)
             {
-                // Errors are only written to the console. The native caller receives no failure
-                // signal, and the package is disposed with whatever changes were made before the
-                // exception.
+                // The error is written to the console, the file is put back as it was, and the
+                // error goes on to the caller.
                 Console.WriteLine("Error: " + e.Message);
+                File.WriteAllBytes(destinationFilePath, original);
+                throw;
             }
         }
 

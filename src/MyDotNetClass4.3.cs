@@ -19,8 +19,9 @@ namespace MyInterop4._0
     public partial class MyDotNetClass4 : IMyDotNetInterface4
     {
         
-        public void CreateExcelTimeline(string sourceFilePath,  string Workbooktags, string FinalSheetName, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex=2)]  PivotTableDefInfoArray[] PivotTableDefArray, int PivotTablearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex =2)] PivotTableCachearray[] PivotTableCacheMainarray, int PivotTableCachearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] PivotTableRecordArray[] PivotTableRecordMainArray, int PivotTableRecordarrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] TimelineCacheArray[] TimelineCacheMainArray, int TimelineCacheLength, string TimelineTag, string TimelineID, string DrawingId, string DrawingTags, string TimelineRefSheetID, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] TableDefInfoArray[] Tablearray, int TablearrayLength, int tablePartcount, string Rids)
+        public void CreateExcelTimeline(string sourceFilePath,  string Workbooktags, string FinalSheetName, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex=4)]  PivotTableDefInfoArray[] PivotTableDefArray, int PivotTablearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex =6)] PivotTableCachearray[] PivotTableCacheMainarray, int PivotTableCachearrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 8)] PivotTableRecordArray[] PivotTableRecordMainArray, int PivotTableRecordarrayLength, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 10)] TimelineCacheArray[] TimelineCacheMainArray, int TimelineCacheLength, string TimelineTag, string TimelineID, string DrawingId, string DrawingTags, string TimelineRefSheetID, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 17)] TableDefInfoArray[] Tablearray, int TablearrayLength, int tablePartcount, string Rids)
         {
+            byte[] original = File.ReadAllBytes(sourceFilePath);
             try
             {
                 // Open the source document as read/write (true).
@@ -342,10 +343,11 @@ namespace MyInterop4._0
             }
             catch (Exception e)
             {
-                // Any failure is only written to the console and the call returns normally, so COM
-                // callers get no error. Parts written before the failure may already be in the
-                // package.
+                // Any failure is written to the console, the file is put back as it was, and the
+                // error goes on to the caller.
                 Console.WriteLine("Error: " + e.Message);
+                File.WriteAllBytes(sourceFilePath, original);
+                throw;
             }
         }
 
@@ -353,6 +355,7 @@ namespace MyInterop4._0
 
         public void CreateExcelTable(string sourceFilePath, SimpleTableDefInfoArray[] array, int arrayLength, string FinalSheetName, int tablePartcount, string Rids)
         {
+            byte[] original = File.ReadAllBytes(sourceFilePath);
             try
             {
                 // Open the source document as read/write (true).
@@ -402,6 +405,9 @@ namespace MyInterop4._0
             catch (Exception e)
             {
                 Console.WriteLine("Error: " + e.Message);
+                // The file is put back as it was and the error goes on to the caller.
+                File.WriteAllBytes(sourceFilePath, original);
+                throw;
             }
 
         }

@@ -25,10 +25,11 @@ namespace MyInterop4._0
         /// must already match the r:id values inside the prepared XML, because the parts are
         /// created under exactly those ids.
         /// </summary>
-        public void CreateExcelChart(string sourceFilePath, string Workbooktagss, string FinalSheetName, string drawingtags, string drawingRid, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] VecChartInfoo[] VecChartInfooArray, Int32 vecChartInfooLen, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] VecDataXmlInfoo[] VecDataXmlInfoArray, Int32 vecDataXmlInfoLen, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] vecDataXmlRelsImageInfo[] vecDataXmlRelsImageIfoArray, Int32 vecDataImgLen, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] vecSimpleImageInfo[] vecSimpleImageInfoArray, Int32 vecSimImageLen, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] vecVmlDrawingXmlTagInfo[] vecVmlDrawingXmlTagInfoArray, Int32 vmlDrawXmlTagArraySize, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] vecVmlDrawingXmlRelsImgInfo[] vmlDrawingXmlRelsImageInfoArray, Int32 vmlDrawXmlRelsImageArraySize, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] ExternalLinkInfo[] ExternalLinkInfoArray, Int32 ExternalLinkArraySize, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] vecOLEObjectInfo[] vecOLEObjectInfoArray, Int32 OLEObjectInfoSize, string sheetOleTag, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] vecFormControlTag[] vecFormControlTagArray, Int32 vecFormControlTagSize, string formcontroltag, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] vecDrawingHyperlinkInfo[] vecDrawingHyperlinkInfoArray, Int32 vecDrawingHyperlinkInfoLen, string calculationCTag, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] chartImg[] VecchartImgArray, Int32 lenchartImg, Int32 commentSize) ////modified to add comment vml pic
+        public void CreateExcelChart(string sourceFilePath, string Workbooktagss, string FinalSheetName, string drawingtags, string drawingRid, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 6)] VecChartInfoo[] VecChartInfooArray, Int32 vecChartInfooLen, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 8)] VecDataXmlInfoo[] VecDataXmlInfoArray, Int32 vecDataXmlInfoLen, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 10)] vecDataXmlRelsImageInfo[] vecDataXmlRelsImageIfoArray, Int32 vecDataImgLen, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 12)] vecSimpleImageInfo[] vecSimpleImageInfoArray, Int32 vecSimImageLen, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 14)] vecVmlDrawingXmlTagInfo[] vecVmlDrawingXmlTagInfoArray, Int32 vmlDrawXmlTagArraySize, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 16)] vecVmlDrawingXmlRelsImgInfo[] vmlDrawingXmlRelsImageInfoArray, Int32 vmlDrawXmlRelsImageArraySize, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 18)] ExternalLinkInfo[] ExternalLinkInfoArray, Int32 ExternalLinkArraySize, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 20)] vecOLEObjectInfo[] vecOLEObjectInfoArray, Int32 OLEObjectInfoSize, string sheetOleTag, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 23)] vecFormControlTag[] vecFormControlTagArray, Int32 vecFormControlTagSize, string formcontroltag, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 26)] vecDrawingHyperlinkInfo[] vecDrawingHyperlinkInfoArray, Int32 vecDrawingHyperlinkInfoLen, string calculationCTag, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 29)] chartImg[] VecchartImgArray, Int32 lenchartImg, Int32 commentSize) ////modified to add comment vml pic
         {
-            // Every failure ends in the outer catch, which only writes the message to the console.
-            // A COM caller sees a normal return whether or not the workbook was updated.
+            // Every failure ends in the outer catch, which writes the message to the console, puts
+            // the file back as it was and passes the error on to the caller.
+            byte[] original = File.ReadAllBytes(sourceFilePath);
             try
             {
                 // The package is opened for editing in place. Parts added below are written back
@@ -1080,9 +1081,9 @@ namespace MyInterop4._0
             }
             catch (Exception e)
             {
-                // Only the message is printed. The package may already hold some of the new parts
-                // when this runs.
                 System.Console.WriteLine("Error: " + e.Message);
+                File.WriteAllBytes(sourceFilePath, original);
+                throw;
             }
         }
     }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using System.Globalization;
+using System.IO;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
@@ -21,16 +22,19 @@ namespace MyInterop4._0
         {
             /// <summary>
             /// Adds one table definition to the sheet whose relationship id is "rId1" and returns
-            /// true only if every step, including both saves, completes. Any exception is swallowed
-            /// and reported as false, so the caller sees no detail about which input was rejected.
+            /// true only if every step, including both saves, completes. Any exception puts the file
+            /// back as it was and is reported as false, so the caller sees no detail about which
+            /// input was rejected.
             /// </summary>
             public bool AddTable(string sourceFilePath, TableInfo tabinfo, int id, 
                                 TableColInfo obj_TableColInfo, int tablePartcount, string relsId, 
                                 string compareRelsId, string Rids, 
                                 TableFilterInfo[] array, int FilterArrayLen)
             {
+                byte[] original = null;
                 try
                 {
+                    original = File.ReadAllBytes(sourceFilePath);
                     // The file is opened for writing and disposed by the using block even when an
                     // exception is thrown.
                     using (SpreadsheetDocument document = SpreadsheetDocument.Open(sourceFilePath, true))
@@ -385,6 +389,8 @@ namespace MyInterop4._0
                     return true;
                 }
                 catch(Exception) {
+                    if (original != null)
+                        File.WriteAllBytes(sourceFilePath, original);
                     return false;
                 }
             }

@@ -128,12 +128,15 @@ namespace MyInterop4._0.Tests
         }
 
         [Fact]
-        public void NullStringField_ReturnsFalse()
+        public void NullStringField_ReturnsFalseAndLeavesTheFileAsItWas()
         {
             TableFilterInfo filter = Filter(0);
             filter.Filter_Val = null;
 
-            Assert.False(Add(Info(), filter).added);
+            var (added, _, path) = Add(Info(), filter);
+
+            Assert.False(added);
+            Assert.Equal(Snapshot(New("Sheet1")), Snapshot(path));
         }
     }
 }

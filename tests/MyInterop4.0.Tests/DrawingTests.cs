@@ -79,15 +79,28 @@ namespace MyInterop4._0.Tests
         }
 
         [Fact]
-        public void CreateBackgroundImg_PutsPictureAfterPageMargins()
+        public void CreateBackgroundImg_PutsPictureAfterPageMarginsAndWhatFollowsIt()
         {
             string path = New("Sheet1");
             using (var doc = SpreadsheetDocument.Open(path, true))
-                Sheet(doc, "Sheet1").Worksheet.Append(new PageMargins { Left = 0.7, Right = 0.7, Top = 0.75, Bottom = 0.75, Header = 0.3, Footer = 0.3 });
+                Sheet(doc, "Sheet1").Worksheet.Append(new PageMargins { Left = 0.7, Right = 0.7, Top = 0.75, Bottom = 0.75, Header = 0.3, Footer = 0.3 },
+                    new PageSetup { Orientation = OrientationValues.Landscape }, new HeaderFooter(new OddHeader("&CTitle")), new TableParts { Count = 0 });
 
             XElement sheet = Background(path);
 
-            Assert.Equal(X + "pageMargins", sheet.Element(X + "picture").ElementsBeforeSelf().Last().Name);
+            Assert.Equal(X + "headerFooter", sheet.Element(X + "picture").ElementsBeforeSelf().Last().Name);
+            Assert.Equal(X + "tableParts", sheet.Element(X + "picture").ElementsAfterSelf().First().Name);
+        }
+
+        [Fact]
+        public void CreateBackgroundImg_MissingImage_ThrowsAndLeavesTheFileAsItWas()
+        {
+            string path = New("Sheet1");
+            string before = Snapshot(path);
+
+            Assert.ThrowsAny<System.Exception>(() => Lib.createBackgroundImg(path, "Sheet1", "<x:picture xmlns:r=\"" + R + "\" r:id=\"rId8\"/>", "rId8", "missing.png", ""));
+
+            Assert.Equal(before, Snapshot(path));
         }
 
         [Fact]

@@ -227,14 +227,14 @@ namespace MyInterop4._0.Tests
         public void CreateOLE_ReplacesWorkbookXml()
         {
             string path = New("Sheet1");
-            Lib.CreateOLE("Sheet1", path, NewWorkbookXml, new vecOLEObjectInfo[0], 0, "", "");
+            Lib.CreateOLE("Sheet1", path, NewWorkbookXml.Replace("name=\"Old\" sheetId=\"7\" r:id=\"rId9\"", "name=\"Sheet1\" sheetId=\"1\" r:id=\"rId1\""), new vecOLEObjectInfo[0], 0, "", "");
 
             using (var doc = SpreadsheetDocument.Open(path, false))
             {
                 Workbook workbook = doc.WorkbookPart.Workbook;
                 Assert.True(workbook.WorkbookProperties.Date1904.Value);
                 Assert.Equal(100u, workbook.CalculationProperties.CalculationId.Value);
-                Assert.Equal("Old", workbook.Sheets.Elements<Sheet>().Single().Name.Value);
+                Assert.Equal("Sheet1", workbook.Sheets.Elements<Sheet>().Single().Name.Value);
             }
         }
 
@@ -273,21 +273,15 @@ namespace MyInterop4._0.Tests
         [InlineData("sparklines")]
         [InlineData("equations")]
         [InlineData("equationsWithObject")]
-        public void UnknownSheetName_WritesNothing(string method)
+        public void UnknownSheetName_ThrowsAndLeavesTheFileAsItWas(string method)
         {
             string path = New("Sheet1");
             Chart(path, "Sheet1", DrawingXml(""), "rId2");
             string before = Snapshot(path);
 
-            Invoke(method, path, "Nope", "");
+            Assert.ThrowsAny<Exception>(() => Invoke(method, path, "Nope", NewWorkbookXml));
 
             Assert.Equal(before, Snapshot(path));
-        }
-
-        static string Snapshot(string path)
-        {
-            using (var doc = SpreadsheetDocument.Open(path, false))
-                return string.Join("\n", doc.GetAllParts().Select(p => p.Uri + " " + Text(p)));
         }
     }
 }

@@ -71,6 +71,13 @@ namespace MyInterop4._0.Tests
 
         public static XElement Xml(OpenXmlPart part) => XDocument.Parse(Text(part)).Root;
 
+        /// <summary>Every part of the package with its text, to compare a file before and after a call.</summary>
+        public static string Snapshot(string path)
+        {
+            using (var doc = SpreadsheetDocument.Open(path, false))
+                return string.Join("\n", doc.GetAllParts().Select(p => p.Uri + " " + Text(p)));
+        }
+
         public static byte[] ReadAll(OpenXmlPart part)
         {
             using (var stream = new MemoryStream())
