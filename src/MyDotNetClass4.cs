@@ -333,7 +333,9 @@ namespace MyInterop4._0
                             if (headerRowCellStylestr.Length != 0) tableColumn1.HeaderRowCellStyle = (StringValue)headerRowCellStylestr;
                         
                             dataCellDxfidstr = dataDxfId.ElementAt<string>(length);
+                            if (dataCellDxfidstr.Length != 0) tableColumn1.DataFormatId = Convert.ToUInt32(dataCellDxfidstr);
                             totalsRowDxfidstr = totalsRowDxfData.ElementAt<string>(length);
+                            if (totalsRowDxfidstr.Length != 0) tableColumn1.TotalsRowDifferentialFormattingId = Convert.ToUInt32(totalsRowDxfidstr);
                          
                             length++;
                             
@@ -376,10 +378,10 @@ namespace MyInterop4._0
                                 TablePart tablePart1 = new TablePart() { Id = Ref };
                                 tableParts1.Append(tablePart1);
                             }
-                            // Append puts tableParts after every existing child of the worksheet.
-                            // The schema expects it near the end, so elements that must follow it
-                            // would end up in the wrong order.
-                            wsPart.Worksheet.Append(tableParts1);
+                            // Rids lists all of the sheet's tables, so this tableParts takes the
+                            // place of any the sheet already has, where the schema puts it.
+                            wsPart.Worksheet.RemoveAllChildren<TableParts>();
+                            wsPart.Worksheet.AddChild(tableParts1);
                         }
                         // The worksheet is saved first so the tableParts reference is stored with
                         // the sheet, then the workbook, before the document is disposed.

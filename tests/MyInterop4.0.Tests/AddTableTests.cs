@@ -21,15 +21,16 @@ namespace MyInterop4._0.Tests
             customFilter_Val = "", customFilter_Val2 = "", DynamicFilter_val = "", DynamicFilterMaxVal = "", FilterType = ""
         };
 
+        static TableColInfo Columns() => new TableColInfo
+        {
+            dataCellStyle = ",,", dataDxfId = ",,", totalsRowDxfId = ",,", totalsRowFunction = ",,sum", totalsRowCellStyle = ",,", headerRowCellStyle = ",,", totalsRowLabel = "Total,,"
+        };
+
         /// <summary>Adds the table to a new workbook's first sheet under rId2 and reads back the table part.</summary>
         static (bool added, XElement table, string path) Add(TableInfo info, params TableFilterInfo[] filters)
         {
             string path = New("Sheet1");
-            TableColInfo columns = new TableColInfo
-            {
-                dataCellStyle = ",,", dataDxfId = ",,", totalsRowDxfId = ",,", totalsRowFunction = ",,sum", totalsRowCellStyle = ",,", headerRowCellStyle = ",,", totalsRowLabel = "Total,,"
-            };
-            bool added = Lib.AddTable(path, info, 1, columns, 1, "rId2", "rId2", "rId2", filters, filters.Length);
+            bool added = Lib.AddTable(path, info, 1, Columns(), 1, "rId2", "rId2", "rId2", filters, filters.Length);
             using (var doc = SpreadsheetDocument.Open(path, false))
                 return (added, added ? Xml(Sheet(doc, "Sheet1").TableDefinitionParts.Single()) : null, path);
         }
@@ -60,6 +61,25 @@ namespace MyInterop4._0.Tests
                 WorksheetPart ws = Sheet(doc, "Sheet1");
                 Assert.IsType<TableDefinitionPart>(ws.GetPartById("rId2"));
                 Assert.Equal("rId2", ws.Worksheet.GetFirstChild<TableParts>().Elements<TablePart>().Single().Id.Value);
+            }
+        }
+
+        [Fact]
+        public void SecondTable_ReplacesTheSheetsTablePartsBeforeItsExtLst()
+        {
+            var (_, _, path) = Add(Info());
+            using (var doc = SpreadsheetDocument.Open(path, true))
+                Sheet(doc, "Sheet1").Worksheet.Append(new WorksheetExtensionList());
+            TableInfo info = Info();
+            info.tableName = "T2";
+
+            Assert.True(Lib.AddTable(path, info, 2, Columns(), 2, "rId3", "rId3", "rId2,rId3", new TableFilterInfo[0], 0));
+
+            using (var doc = SpreadsheetDocument.Open(path, false))
+            {
+                XElement tableParts = Assert.Single(Xml(Sheet(doc, "Sheet1")).Elements(X + "tableParts"));
+                Assert.Equal(new[] { "rId2", "rId3" }, tableParts.Elements().Select(p => (string)p.Attribute(R + "id")));
+                Assert.Equal(X + "extLst", ((XElement)tableParts.NextNode).Name);
             }
         }
 
