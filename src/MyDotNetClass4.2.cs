@@ -50,9 +50,9 @@ namespace MyInterop4._0
                             }
                             if (xindextoCheck > 0)
                             {
-                                int xend = content.IndexOf("\" />", xindextoCheck);
-                                // 18 is the length of <x:calcPr calcId=". The prefixed form is
-                                // matched up to " /> with a space, unlike the plain form.
+                                int xend = content.IndexOf("\"", xindextoCheck + 18);
+                                // 18 is the length of <x:calcPr calcId=". The value ends at its
+                                // closing quote, whether the element ends in "/> or " />.
                                 CalcIDstr = content.Substring((xindextoCheck + 18), (xend - xindextoCheck - 18));
                             }
                             int index = Workbooktags.IndexOf("<calcPr calcId=\"");
@@ -180,10 +180,9 @@ namespace MyInterop4._0
                             writer.Write(slictags);
                     }
 
-                    // sheetid outlives this loop. The timeline cache loop reuses the value found
-                    // here, so it stays empty when there are no slicer caches or the sheet name is
-                    // not found.
-                    string sheetid = "";
+                    // sheetid starts as the sheet's sheetId and outlives this loop. The timeline
+                    // cache loop reuses it, also when there are no slicer caches.
+                    string sheetid = Sh.SheetId.Value.ToString();
 
                     for (int SlicerCacheIterator = 0; SlicerCacheIterator < SlicerCacheArraylength; SlicerCacheIterator++)
                     {
@@ -200,10 +199,10 @@ namespace MyInterop4._0
                         {
                             contentrepl = reader.ReadToEnd();
                         }
-                        // The sheetId is found by locating the sheet name and reading the text up
-                        // to the following "r:id". The sheetId attribute must therefore come
-                        // between the name and r:id in the sheet element.
-                        int indextoCheck = contentrepl.IndexOf(FinalSheetName);
+                        // The sheetId is found by locating the sheet's name attribute and reading
+                        // the text up to the following "r:id". The sheetId attribute must
+                        // therefore come between the name and r:id in the sheet element.
+                        int indextoCheck = contentrepl.IndexOf("name=\"" + FinalSheetName + "\"");
                         if (indextoCheck > 0)
                         {
 
@@ -297,7 +296,9 @@ namespace MyInterop4._0
                             TablePart tablePart1 = new TablePart() { Id = x };
                             tableParts1.Append(tablePart1);
                         }
-                        newWorkSheetPart.Worksheet.Append(tableParts1);
+                        // It takes the place of any tableParts the sheet already has.
+                        newWorkSheetPart.Worksheet.RemoveAllChildren<TableParts>();
+                        newWorkSheetPart.Worksheet.AddChild(tableParts1);
                     }
 
                     // Each slicer gets its own extension holding a one-item slicer list that

@@ -122,7 +122,7 @@ namespace MyInterop4._0.Tests
         [Fact]
         public void CreateExcelSlicer_WritesPartsRewritesTabIdAndAddsSlicerExtensions()
         {
-            string path = New("Sheet1", "Data");
+            string path = New("OldData", "Data");
             Lib.CreateExcelSlicer(path, "", "Data", new[] { new TableDefInfoArray { TabledefId = "rId7", TabledefTags = TableXml("T1") } }, 1,
                 new[] { new SlicerCacheInfoArray { SlicerCacheId = "rId10", SlicerCacheTags = SlicerCacheXml } }, 1,
                 new[] { new SlicerInfoArray { SlicerId = "rId4", SlicerTags = SlicerXml, SimTable = false }, new SlicerInfoArray { SlicerId = "rId5", SlicerTags = SlicerXml, SimTable = true } }, 2,
@@ -139,6 +139,18 @@ namespace MyInterop4._0.Tests
                 Assert.Equal(new[] { "rId4", "rId5" }, exts.Select(e => (string)e.Descendants().Single(d => d.Name.LocalName == "slicer").Attribute(R + "id")));
                 Assert.Equal("http://schemas.microsoft.com/office/spreadsheetml/2010/11/main", exts[1].GetNamespaceOfPrefix("x15").NamespaceName);
             }
+        }
+
+        [Fact]
+        public void CreateExcelSlicer_TimelineCacheWithoutSlicerCache_GetsTheSheetsTabId()
+        {
+            string path = New("Sheet1", "Data");
+            Lib.CreateExcelSlicer(path, "", "Data", new TableDefInfoArray[0], 0, new SlicerCacheInfoArray[0], 0, new SlicerInfoArray[0], 0, "", "", 0, "",
+                new PivotTableDefInfoArray[0], 0, new PivotTableCachearray[0], 0, new PivotTableRecordArray[0], 0,
+                new[] { new TimelineCacheArray { TimelineCacheId = "rId11", TimelineCacheTags = TimelineCacheXml } }, 1, TimelineXml, "rId6", "rId6");
+
+            using (var doc = SpreadsheetDocument.Open(path, false))
+                Assert.Equal(TimelineCacheXml.Replace("tabId=\"99\"", "tabId=\"2\""), Text((TimeLineCachePart)doc.WorkbookPart.GetPartById("rId11")));
         }
 
         [Fact]
