@@ -72,36 +72,36 @@ namespace MyInterop4._0
                                     text = text.Remove(num4 + 16, num5 - num4 - 16);
                                     text = text.Insert(num4 + 16, text3);
                                 }
-                                int num6 = text2.IndexOf("<sheets>");
-                                int num7 = text2.IndexOf("<x:sheets>");
-                                if (num6 > 0 || num7 > 0)
+                            }
+                            int num6 = text2.IndexOf("<sheets>");
+                            int num7 = text2.IndexOf("<x:sheets>");
+                            if (num6 > 0 || num7 > 0)
+                            {
+                                string text4 = "";
+                                if (num6 > 0)
                                 {
-                                    string text4 = "";
-                                    if (num6 > 0)
-                                    {
-                                        int num8 = text2.IndexOf("</sheets>", num6);
-                                        // 8 is the length of <sheets>; the substring is the
-                                        // existing list of sheet elements between the tags.
-                                        text4 = text2.Substring(num6 + 8, num8 - num6 - 8);
-                                    }
-                                    if (num7 > 0)
-                                    {
-                                        int num9 = text2.IndexOf("</x:sheets>", num7);
-                                        text4 = text2.Substring(num7 + 10, num9 - num7 - 10);
-                                        // Prefixes are stripped so the copied sheet elements match
-                                        // the unprefixed new workbook XML. Every "x:" in the text
-                                        // is removed, including any inside attribute values.
-                                        text4 = text4.Replace("x:", "");
-                                        text4 = text4.Replace("/x:", "");
-                                    }
-                                    int num10 = text.IndexOf("<sheets>");
-                                    // The new workbook XML must contain <sheets>...</sheets>; its
-                                    // sheet list is replaced by the existing one so sheet ids and
-                                    // relationship ids stay tied to the file's current parts.
-                                    int num11 = text.IndexOf("</sheets>", num10);
-                                    text = text.Remove(num10 + 8, num11 - num10 - 8);
-                                    text = text.Insert(num10 + 8, text4);
+                                    int num8 = text2.IndexOf("</sheets>", num6);
+                                    // 8 is the length of <sheets>; the substring is the
+                                    // existing list of sheet elements between the tags.
+                                    text4 = text2.Substring(num6 + 8, num8 - num6 - 8);
                                 }
+                                if (num7 > 0)
+                                {
+                                    int num9 = text2.IndexOf("</x:sheets>", num7);
+                                    text4 = text2.Substring(num7 + 10, num9 - num7 - 10);
+                                    // Prefixes are stripped so the copied sheet elements match
+                                    // the unprefixed new workbook XML. Every "x:" in the text
+                                    // is removed, including any inside attribute values.
+                                    text4 = text4.Replace("x:", "");
+                                    text4 = text4.Replace("/x:", "");
+                                }
+                                int num10 = text.IndexOf("<sheets>");
+                                // The new workbook XML must contain <sheets>...</sheets>; its
+                                // sheet list is replaced by the existing one so sheet ids and
+                                // relationship ids stay tied to the file's current parts.
+                                int num11 = text.IndexOf("</sheets>", num10);
+                                text = text.Remove(num10 + 8, num11 - num10 - 8);
+                                text = text.Insert(num10 + 8, text4);
                             }
                         }
                         // Writing happens after the reader is closed; FileMode.Create truncates

@@ -64,37 +64,37 @@ namespace MyInterop4._0
                                 Workbooktags = Workbooktags.Remove((index + 16), (end - index - 16));
                                 Workbooktags = Workbooktags.Insert((index + 16), (CalcIDstr));
                             }
+                        }
 
-                            // The existing sheet entries replace those in the incoming markup, so
-                            // the sheet names, sheetIds and relationship ids still match the parts
-                            // already in the package.
-                            int Sheetindex = content.IndexOf("<sheets>");
-                            int xSheetindex = content.IndexOf("<x:sheets>");
-                            if (Sheetindex > 0 || xSheetindex > 0)
+                        // The existing sheet entries replace those in the incoming markup, so
+                        // the sheet names, sheetIds and relationship ids still match the parts
+                        // already in the package.
+                        int Sheetindex = content.IndexOf("<sheets>");
+                        int xSheetindex = content.IndexOf("<x:sheets>");
+                        if (Sheetindex > 0 || xSheetindex > 0)
+                        {
+                            string SheetStr = "";
+                            if (Sheetindex > 0)
                             {
-                                string SheetStr = "";
-                                if (Sheetindex > 0)
-                                {
-                                    int Sheetend = content.IndexOf("</sheets>", Sheetindex);
-                                    // 8 is the length of <sheets>, so only the inner sheet
-                                    // elements are taken.
-                                    SheetStr = content.Substring((Sheetindex + 8), (Sheetend - Sheetindex - 8));
-                                }
-                                if (xSheetindex > 0)
-                                {
-                                    int Sheetend = content.IndexOf("</x:sheets>", xSheetindex);
-                                    // 10 is the length of <x:sheets>. The prefix is then stripped
-                                    // so the entries fit the unprefixed <sheets> element of the
-                                    // incoming markup.
-                                    SheetStr = content.Substring((xSheetindex + 10), (Sheetend - xSheetindex - 10));
-                                    SheetStr = SheetStr.Replace("x:", "");
-                                    SheetStr = SheetStr.Replace("/x:", "");
-                                }
-                                int xindex = Workbooktags.IndexOf("<sheets>");
-                                int xend = Workbooktags.IndexOf("</sheets>", xindex);
-                                Workbooktags = Workbooktags.Remove((xindex + 8), (xend - xindex - 8));
-                                Workbooktags = Workbooktags.Insert((xindex + 8), (SheetStr));
+                                int Sheetend = content.IndexOf("</sheets>", Sheetindex);
+                                // 8 is the length of <sheets>, so only the inner sheet
+                                // elements are taken.
+                                SheetStr = content.Substring((Sheetindex + 8), (Sheetend - Sheetindex - 8));
                             }
+                            if (xSheetindex > 0)
+                            {
+                                int Sheetend = content.IndexOf("</x:sheets>", xSheetindex);
+                                // 10 is the length of <x:sheets>. The prefix is then stripped
+                                // so the entries fit the unprefixed <sheets> element of the
+                                // incoming markup.
+                                SheetStr = content.Substring((xSheetindex + 10), (Sheetend - xSheetindex - 10));
+                                SheetStr = SheetStr.Replace("x:", "");
+                                SheetStr = SheetStr.Replace("/x:", "");
+                            }
+                            int xindex = Workbooktags.IndexOf("<sheets>");
+                            int xend = Workbooktags.IndexOf("</sheets>", xindex);
+                            Workbooktags = Workbooktags.Remove((xindex + 8), (xend - xindex - 8));
+                            Workbooktags = Workbooktags.Insert((xindex + 8), (SheetStr));
                         }
                         // FileMode.Create truncates the workbook part, so the incoming markup,
                         // with its calcId and sheet list already patched, fully replaces the old
@@ -303,7 +303,8 @@ namespace MyInterop4._0
 
                     // Each slicer gets its own extension holding a one-item slicer list that
                     // refers to the slicer part by r:id.
-                    DocumentFormat.OpenXml.Spreadsheet.ExtensionList extensionList1 = new DocumentFormat.OpenXml.Spreadsheet.ExtensionList();
+                    // They go into the sheet's extLst, made when the sheet has none.
+                    WorksheetExtensionList extensionList1 = newWorkSheetPart.Worksheet.GetFirstChild<WorksheetExtensionList>() ?? new WorksheetExtensionList();
 
                     for (int counter = 0; counter < SlicerArraylength; counter++)
                     {
@@ -351,8 +352,9 @@ namespace MyInterop4._0
                         extension1.AppendChild(timelineReferences1);
                         extensionList1.AppendChild(extension1);
                     }
-                    // The extension list is appended last, even when it has no children.
-                    newWorkSheetPart.Worksheet.AppendChild(extensionList1);
+                    // A new extension list is appended last, even when it has no children.
+                    if (extensionList1.Parent == null)
+                        newWorkSheetPart.Worksheet.AppendChild(extensionList1);
                     newWorkSheetPart.Worksheet.Save();
                     tempNewWBP.Workbook.Save();
                 }

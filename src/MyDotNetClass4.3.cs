@@ -66,19 +66,17 @@ namespace MyInterop4._0
                             }
                             if (x_calcid > 0)
                             {
-                                // The prefixed form is searched with `" />` (space before the
-                                // slash), unlike the unprefixed form. 18 is the length of
+                                // The prefixed value ends at its closing quote, whether the
+                                // element ends in `"/>` or `" />`. 18 is the length of
                                 // `<x:calcPr calcId="`. When both forms are present, this branch
                                 // runs second and its value wins.
-                                caltvalentr = uniquecontent.IndexOf("\" />", x_calcid);
+                                caltvalentr = uniquecontent.IndexOf("\"", x_calcid + 18);
                                 calval = uniquecontent.Substring(18 + x_calcid, caltvalentr - x_calcid - 18);
                             }
 
 
                             // This puts the calcId already stored in the file into the incoming
-                            // workbook XML, so the calculation id of the file is kept. When the
-                            // file had no calcPr, calval stays empty and the incoming calcId is
-                            // blanked.
+                            // workbook XML, so the calculation id of the file is kept.
                             int newcalcid = Workbooktags.IndexOf("<calcPr calcId=\"");
 
                             if (newcalcid > 0)
@@ -91,43 +89,42 @@ namespace MyInterop4._0
                                 Workbooktags = Workbooktags.Insert(16 + newcalcid, calval);
 
                             }
+                        }
 
-                            int sheets_s = uniquecontent.IndexOf("<sheets>");
-                            int xsheets_s = uniquecontent.IndexOf("<x:sheets>");
-                            if (sheets_s > 0 || xsheets_s > 0)
+                        int sheets_s = uniquecontent.IndexOf("<sheets>");
+                        int xsheets_s = uniquecontent.IndexOf("<x:sheets>");
+                        if (sheets_s > 0 || xsheets_s > 0)
+                        {
+                            string sheetsval = "";
+                            int sheetinnterval;
+
+                            if (sheets_s > 0)
                             {
-                                string sheetsval = "";
-                                int sheetinnterval;
-
-                                if (sheets_s > 0)
-                                {
-                                    sheetinnterval = uniquecontent.IndexOf("</sheets>", sheets_s);
-                                    sheetsval = uniquecontent.Substring(8 + sheets_s, sheetinnterval - sheets_s - 8);
-                                }
-
-                                if (xsheets_s > 0)
-                                {
-                                    sheetinnterval = uniquecontent.IndexOf("</x:sheets>", xsheets_s);
-                                    sheetsval = uniquecontent.Substring(10 + xsheets_s, sheetinnterval - xsheets_s - 10);
-                                    // This strips the `x:` prefix so the sheet entries match the
-                                    // unprefixed `<sheets>` element of the incoming XML. The next
-                                    // Replace finds nothing new, because every `x:` is already
-                                    // gone.
-                                    sheetsval = sheetsval.Replace("x:", "");
-                                    sheetsval = sheetsval.Replace("/x:", "");
-
-
-                                }
-
-                                // This assumes the incoming XML has an unprefixed `<sheets>`. If
-                                // it does not, newsheets_s is -1 and the Remove call throws. The
-                                // file's existing sheet list replaces whatever the caller sent.
-                                int newsheets_s = Workbooktags.IndexOf("<sheets>");
-                                int endsheetsval = Workbooktags.IndexOf("</sheets>", newsheets_s);
-                                Workbooktags = Workbooktags.Remove(newsheets_s + 8, endsheetsval - newsheets_s - 8);
-                                Workbooktags = Workbooktags.Insert(newsheets_s + 8, sheetsval);
+                                sheetinnterval = uniquecontent.IndexOf("</sheets>", sheets_s);
+                                sheetsval = uniquecontent.Substring(8 + sheets_s, sheetinnterval - sheets_s - 8);
                             }
 
+                            if (xsheets_s > 0)
+                            {
+                                sheetinnterval = uniquecontent.IndexOf("</x:sheets>", xsheets_s);
+                                sheetsval = uniquecontent.Substring(10 + xsheets_s, sheetinnterval - xsheets_s - 10);
+                                // This strips the `x:` prefix so the sheet entries match the
+                                // unprefixed `<sheets>` element of the incoming XML. The next
+                                // Replace finds nothing new, because every `x:` is already
+                                // gone.
+                                sheetsval = sheetsval.Replace("x:", "");
+                                sheetsval = sheetsval.Replace("/x:", "");
+
+
+                            }
+
+                            // This assumes the incoming XML has an unprefixed `<sheets>`. If
+                            // it does not, newsheets_s is -1 and the Remove call throws. The
+                            // file's existing sheet list replaces whatever the caller sent.
+                            int newsheets_s = Workbooktags.IndexOf("<sheets>");
+                            int endsheetsval = Workbooktags.IndexOf("</sheets>", newsheets_s);
+                            Workbooktags = Workbooktags.Remove(newsheets_s + 8, endsheetsval - newsheets_s - 8);
+                            Workbooktags = Workbooktags.Insert(newsheets_s + 8, sheetsval);
                         }
 
                         // FileMode.Create truncates the workbook part, so the edited Workbooktags
@@ -213,7 +210,7 @@ namespace MyInterop4._0
                         var timelineTags = cacheTimeline.TimelineCacheTags;
 
                         //get timeline ref sheet id and write it in timelinecache file
-                        string sheetid = "";
+                        string sheetid = sheet.SheetId.Value.ToString();
                         string timelinesheetref = "";
                         string uniquecontent = "";
                         // The workbook XML is re-read on every iteration, so it reflects the
@@ -224,10 +221,10 @@ namespace MyInterop4._0
                             uniquecontent = reader.ReadToEnd();
 
                         }
-                        // This is a plain text search for the sheet name. It can match an earlier
-                        // occurrence, for example inside another sheet's name. The sheetId is then
-                        // taken from the text between the match and the next `r:id`.
-                        int sheetname = uniquecontent.IndexOf(FinalSheetName);
+                        // This is a text search for the sheet's name attribute. The sheetId is
+                        // taken from the text between the match and the next `r:id`; sheetid
+                        // keeps the sheet's own sheetId when the name is written escaped.
+                        int sheetname = uniquecontent.IndexOf("name=\"" + FinalSheetName + "\"");
                         if (sheetname > 0)
                         {
                             int endofid = uniquecontent.IndexOf("r:id", sheetname);
@@ -243,7 +240,7 @@ namespace MyInterop4._0
                         }
                         // The timeline cache's tabId is overwritten with the sheetId of the target
                         // sheet, which links the cache to that sheet. 7 is the length of
-                        // `tabId="`. If no sheetId was found, the tabId is emptied.
+                        // `tabId="`.
                         int sheetindex = timelineTags.IndexOf("tabId=\"");
                         if (sheetindex > 0)
                         {
@@ -306,15 +303,17 @@ namespace MyInterop4._0
                             var tablePart = new TablePart { Id = tablePartId }; // tablePartId = "rId2" (a string)
                             tableParts.Append(tablePart);
                         }
-                        worksheetPart.Worksheet.Append(tableParts);
+                        // It takes the place of any tableParts the sheet already has.
+                        worksheetPart.Worksheet.RemoveAllChildren<TableParts>();
+                        worksheetPart.Worksheet.AddChild(tableParts);
 
 
                     }
 
-                    // The timeline reference extension is always appended, even when TimelineTag
-                    // is empty. TimelineRefSheetID must therefore be the relationship id of the
-                    // TimeLinePart added above.
-                    ExtensionList extensionList = new ExtensionList();
+                    // The timeline reference extension is appended only with a timeline part,
+                    // and TimelineRefSheetID must be the relationship id of the TimeLinePart
+                    // added above. It goes into the sheet's extLst, made when the sheet has none.
+                    WorksheetExtensionList extensionList = worksheetPart.Worksheet.GetFirstChild<WorksheetExtensionList>() ?? new WorksheetExtensionList();
 
                     Extension timelineRefExtension = new Extension
                     {
@@ -328,9 +327,11 @@ namespace MyInterop4._0
                     timeReferences.AppendChild(timeReference);
 
                     timelineRefExtension.AppendChild(timeReferences);
-                    extensionList.AppendChild(timelineRefExtension);
+                    if (TimelineTag.Length > 0)
+                        extensionList.AppendChild(timelineRefExtension);
 
-                    worksheetPart.Worksheet.AppendChild(extensionList);
+                    if (extensionList.Parent == null)
+                        worksheetPart.Worksheet.AppendChild(extensionList);
 
 
 
@@ -380,9 +381,9 @@ namespace MyInterop4._0
                         }
 
                     }
-                    // This is always true, because an int's string form is never empty, so
-                    // tableParts is appended even when arrayLength is 0.
-                    if (tablePartcount.ToString().Length > 0)
+                    // tableParts is written when the caller lists table parts, even when
+                    // arrayLength is 0.
+                    if (tablePartcount > 0)
                     {
                         string ridvalue = "";
                         // A negative count wraps to a large uint.
@@ -396,7 +397,9 @@ namespace MyInterop4._0
                             var tablePart = new TablePart { Id = tablePartId }; // tablePartId = "rId2" (a string)
                             tableParts.Append(tablePart);
                         }
-                        worksheetPart.Worksheet.Append(tableParts);
+                        // It takes the place of any tableParts the sheet already has.
+                        worksheetPart.Worksheet.RemoveAllChildren<TableParts>();
+                        worksheetPart.Worksheet.AddChild(tableParts);
 
 
                     }

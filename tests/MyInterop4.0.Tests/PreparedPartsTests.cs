@@ -276,6 +276,24 @@ namespace MyInterop4._0.Tests
         }
 
         [Theory]
+        [InlineData("pivot")]
+        [InlineData("slicer")]
+        [InlineData("timeline")]
+        public void NewWorkbookXml_KeepsTheFilesSheetListWhenTheFileHasNoCalcPr(string method)
+        {
+            string path = New("Sheet1");
+            using (var doc = SpreadsheetDocument.Open(path, true))
+                doc.WorkbookPart.Workbook.CalculationProperties.Remove();
+            Invoke(method, path, "Sheet1", NewWorkbookXml);
+
+            using (var doc = SpreadsheetDocument.Open(path, false))
+            {
+                Sheet sheet = Assert.Single(doc.WorkbookPart.Workbook.Sheets.Elements<Sheet>());
+                Assert.Equal(("Sheet1", 1u, "rId1"), (sheet.Name.Value, sheet.SheetId.Value, sheet.Id.Value));
+            }
+        }
+
+        [Theory]
         [InlineData("table")]
         [InlineData("pivot")]
         [InlineData("slicer")]
