@@ -473,7 +473,7 @@ namespace MyInterop4._0
                     {
                         streamWriter.Write(DrawingTags);
                     }
-                    worksheetPart.Worksheet.Append(new Drawing() { Id = DrawingRels });
+                    worksheetPart.Worksheet.AddChild(new Drawing() { Id = DrawingRels });
                     worksheetPart.Worksheet.Save();
                 }
             }

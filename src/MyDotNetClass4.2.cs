@@ -273,10 +273,9 @@ namespace MyInterop4._0
                             writer.Write(drawingTags);
                         Drawing drawing = new Drawing();
                         drawing.Id = DrawingdefPartId;
-                        // The drawing element is appended after the worksheet's existing children.
-                        // The table parts and the extension list are appended after it, giving the
-                        // order the schema expects.
-                        newWorkSheetPart.Worksheet.Append(drawing);
+                        // The drawing element goes where the schema puts it, before any tableParts
+                        // or extLst the sheet already has.
+                        newWorkSheetPart.Worksheet.AddChild(drawing);
                     }
 
                     // Table

@@ -280,9 +280,9 @@ namespace MyInterop4._0
                             writer.Write(drawingTags);
                         }
                         // The worksheet's drawing element must carry the same relationship id as
-                        // the added part.
+                        // the added part; it goes where the schema puts it.
                         global::DocumentFormat.OpenXml.Spreadsheet.Drawing drawing = new global::DocumentFormat.OpenXml.Spreadsheet.Drawing() { Id = drawing_id };
-                        worksheetPart.Worksheet.Append(drawing);
+                        worksheetPart.Worksheet.AddChild(drawing);
                     }
 
                     if (TablearrayLength > 0)

@@ -171,10 +171,10 @@ namespace MyInterop4._0
                         using (StreamWriter writer = new StreamWriter(externalWorkbookPart.GetStream()))
                             writer.Write(sheetData);
 
-                        // The linked file is stored as an external relationship under fileRid,
-                        // which the prepared externalLink XML must reference. The file name must
-                        // be an absolute URI; a relative path makes the Uri constructor throw.
-                        externalWorkbookPart.AddExternalRelationship(@"http://schemas.openxmlformats.org/officeDocument/2006/relationships/oleObject", new Uri(fileName, UriKind.Absolute), externalXmlRid);
+                        // The linked file is stored as an external link path relationship under
+                        // fileRid, which the prepared externalLink XML must reference. The file name
+                        // must be an absolute URI; a relative path makes the Uri constructor throw.
+                        externalWorkbookPart.AddExternalRelationship(@"http://schemas.openxmlformats.org/officeDocument/2006/relationships/externalLinkPath", new Uri(fileName, UriKind.Absolute), externalXmlRid);
                     }
                     // This is the first access to wbp.Workbook, so the DOM reflects the raw text
                     // written above.
@@ -232,11 +232,11 @@ namespace MyInterop4._0
                         using (StreamWriter writer = new StreamWriter(drawingsPart.GetStream()))
                             writer.Write(drawTagcontent);
 
-                        // The `<drawing>` element is added at the end of the worksheet. The
-                        // sheet's child order is left as Append produces it.
+                        // The `<drawing>` element goes where the schema puts it, before any
+                        // tableParts or extLst the sheet already has.
                         var drawing = new Drawing();
                         drawing.Id = id;
-                        worksheetPart.Worksheet.Append(drawing);
+                        worksheetPart.Worksheet.AddChild(drawing);
 
                         // Hyperlinks on shapes become external relationships of the drawing part
                         // under the given Rid. RelativeOrAbsolute accepts both relative targets
@@ -306,49 +306,49 @@ namespace MyInterop4._0
                                         // FileMode.Open throws if the image file does not exist.
                                         // That leaves the chart already added and goes to the
                                         // catch path.
-                                        using (FileStream data = new FileStream(img, FileMode.Open))
+                                        using (FileStream data = new FileStream(img, FileMode.Open, FileAccess.Read))
                                             imagepart.FeedData(data);
                                     }
-                                    else if (type == "jpg" || type == "jpeg")
+                                    else if (type == "jpg" || type == "jpeg" || type == "jfif")
                                     {
                                         ImagePart imagepart = chartpart.AddImagePart(ImagePartType.Jpeg, id);
-                                        using (FileStream data = new FileStream(img, FileMode.Open))
+                                        using (FileStream data = new FileStream(img, FileMode.Open, FileAccess.Read))
                                             imagepart.FeedData(data);
                                     }
                                     else if (type == "bmp")
                                     {
                                         ImagePart imagepart = chartpart.AddImagePart(ImagePartType.Bmp, id);
-                                        using (FileStream data = new FileStream(img, FileMode.Open))
+                                        using (FileStream data = new FileStream(img, FileMode.Open, FileAccess.Read))
                                             imagepart.FeedData(data);
                                     }
-                                    else if (type == "gif" || type == "jfif")
+                                    else if (type == "gif")
                                     {
                                         ImagePart imagepart = chartpart.AddImagePart(ImagePartType.Gif, id);
-                                        using (FileStream data = new FileStream(img, FileMode.Open))
+                                        using (FileStream data = new FileStream(img, FileMode.Open, FileAccess.Read))
                                             imagepart.FeedData(data);
                                     }
-                                    else if (type == "emf" || type == "WMF")
+                                    else if (type == "emf" || type == "WMF" || type == "wmf")
                                     {
-                                        ImagePart imagepart = chartpart.AddImagePart(ImagePartType.Emf, id);
-                                        using (FileStream data = new FileStream(img, FileMode.Open))
+                                        ImagePart imagepart = chartpart.AddImagePart(type == "emf" ? ImagePartType.Emf : ImagePartType.Wmf, id);
+                                        using (FileStream data = new FileStream(img, FileMode.Open, FileAccess.Read))
                                             imagepart.FeedData(data);
                                     }
                                     else if (type == "tiff" || type == "Tiff")
                                     {
                                         ImagePart imagepart = chartpart.AddImagePart(ImagePartType.Tiff, id);
-                                        using (FileStream data = new FileStream(img, FileMode.Open))
+                                        using (FileStream data = new FileStream(img, FileMode.Open, FileAccess.Read))
                                             imagepart.FeedData(data);
                                     }
                                     else if (type == "icon" || type == "Icon")
                                     {
                                         ImagePart imagepart = chartpart.AddImagePart(ImagePartType.Icon, id);
-                                        using (FileStream data = new FileStream(img, FileMode.Open))
+                                        using (FileStream data = new FileStream(img, FileMode.Open, FileAccess.Read))
                                             imagepart.FeedData(data);
                                     }
                                     else if (type == "pcx" || type == "Pcx")
                                     {
                                         ImagePart imagepart = chartpart.AddImagePart(ImagePartType.Pcx, id);
-                                        using (FileStream data = new FileStream(img, FileMode.Open))
+                                        using (FileStream data = new FileStream(img, FileMode.Open, FileAccess.Read))
                                             imagepart.FeedData(data);
                                     }
                                 }
@@ -381,49 +381,49 @@ namespace MyInterop4._0
                                     if (type == "png")
                                     {
                                         var image_Part = dataxmlPart.AddImagePart(ImagePartType.Png, id);
-                                        using (FileStream data = new FileStream(image, FileMode.Open))
+                                        using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                             image_Part.FeedData(data);
                                     }
-                                    else if (type == "jpg" || type == "jpeg")
+                                    else if (type == "jpg" || type == "jpeg" || type == "jfif")
                                     {
                                         var image_Part = dataxmlPart.AddImagePart(ImagePartType.Jpeg, id);
-                                        using (FileStream data = new FileStream(image, FileMode.Open))
+                                        using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                             image_Part.FeedData(data);
                                     }
                                     else if (type == "bmp")
                                     {
                                         var image_Part = dataxmlPart.AddImagePart(ImagePartType.Bmp, id);
-                                        using (FileStream data = new FileStream(image, FileMode.Open))
+                                        using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                             image_Part.FeedData(data);
                                     }
-                                    else if (type == "emf" || type == "WMF")
+                                    else if (type == "emf" || type == "WMF" || type == "wmf")
                                     {
-                                        var image_Part = dataxmlPart.AddImagePart(ImagePartType.Emf, id);
-                                        using (FileStream data = new FileStream(image, FileMode.Open))
+                                        var image_Part = dataxmlPart.AddImagePart(type == "emf" ? ImagePartType.Emf : ImagePartType.Wmf, id);
+                                        using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                             image_Part.FeedData(data);
                                     }
-                                    else if (type == "gif" || type == "jfif")
+                                    else if (type == "gif")
                                     {
                                         var image_Part = dataxmlPart.AddImagePart(ImagePartType.Gif, id);
-                                        using (FileStream data = new FileStream(image, FileMode.Open))
+                                        using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                             image_Part.FeedData(data);
                                     }
                                     else if (type == "tiff" || type == "Tiff")
                                     {
                                         var image_Part = dataxmlPart.AddImagePart(ImagePartType.Tiff, id);
-                                        using (FileStream data = new FileStream(image, FileMode.Open))
+                                        using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                             image_Part.FeedData(data);
                                     }
                                     else if (type == "icon" || type == "Icon")
                                     {
                                         var image_Part = dataxmlPart.AddImagePart(ImagePartType.Icon, id);
-                                        using (FileStream data = new FileStream(image, FileMode.Open))
+                                        using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                             image_Part.FeedData(data);
                                     }
                                     else if (type == "pcx" || type == "Pcx")
                                     {
                                         var image_Part = dataxmlPart.AddImagePart(ImagePartType.Pcx, id);
-                                        using (FileStream data = new FileStream(image, FileMode.Open))
+                                        using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                             image_Part.FeedData(data);
                                     }
                                 }
@@ -438,52 +438,52 @@ namespace MyInterop4._0
                             var image = simpleImageInfo.image;
                             id = simpleImageInfo.imageRid;
                             var type = simpleImageInfo.imageType;
-                            if (type == "jpg" || type == "jpeg")
+                            if (type == "jpg" || type == "jpeg" || type == "jfif")
                             {
                                 var image_Part = drawingsPart.AddImagePart(ImagePartType.Jpeg, id);
-                                using (FileStream data = new FileStream(image, FileMode.Open))
+                                using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                     image_Part.FeedData(data);
                             }
                             else if (type == "png")
                             {
                                 var image_Part = drawingsPart.AddImagePart(ImagePartType.Png, id);
-                                using (FileStream data = new FileStream(image, FileMode.Open))
+                                using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                     image_Part.FeedData(data);
                             }
                             else if (type == "bmp")
                             {
                                 var image_Part = drawingsPart.AddImagePart(ImagePartType.Bmp, id);
-                                using (FileStream data = new FileStream(image, FileMode.Open))
+                                using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                     image_Part.FeedData(data);
                             }
-                            else if (type == "emf" || type == "WMF")
+                            else if (type == "emf" || type == "WMF" || type == "wmf")
                             {
-                                var image_Part = drawingsPart.AddImagePart(ImagePartType.Emf, id);
-                                using (FileStream data = new FileStream(image, FileMode.Open))
+                                var image_Part = drawingsPart.AddImagePart(type == "emf" ? ImagePartType.Emf : ImagePartType.Wmf, id);
+                                using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                     image_Part.FeedData(data);
                             }
-                            else if (type == "gif" || type == "jfif")
+                            else if (type == "gif")
                             {
                                 var image_Part = drawingsPart.AddImagePart(ImagePartType.Gif, id);
-                                using (FileStream data = new FileStream(image, FileMode.Open))
+                                using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                     image_Part.FeedData(data);
                             }
                             else if (type == "tiff" || type == "Tiff")
                             {
                                 var image_Part = drawingsPart.AddImagePart(ImagePartType.Tiff, id);
-                                using (FileStream data = new FileStream(image, FileMode.Open))
+                                using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                     image_Part.FeedData(data);
                             }
                             else if (type == "icon" || type == "Icon")
                             {
                                 var image_Part = drawingsPart.AddImagePart(ImagePartType.Icon, id);
-                                using (FileStream data = new FileStream(image, FileMode.Open))
+                                using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                     image_Part.FeedData(data);
                             }
                             else if (type == "pcx" || type == "Pcx")
                             {
                                 var image_Part = drawingsPart.AddImagePart(ImagePartType.Pcx, id);
-                                using (FileStream data = new FileStream(image, FileMode.Open))
+                                using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                     image_Part.FeedData(data);
                             }
                         }
@@ -503,7 +503,7 @@ namespace MyInterop4._0
                                 writer.Write(vmlDrawingXmlTag);
                             var legacyDrawing = new Spreadsheet.LegacyDrawing();
                             legacyDrawing.Id = vmlDrawingXmlPartId;
-                            worksheetPart.Worksheet.Append(legacyDrawing);
+                            worksheetPart.Worksheet.AddChild(legacyDrawing);
 
                             // Every VML image entry is added to every VML drawing part created in
                             // this loop. They are not filtered per drawing.
@@ -513,52 +513,52 @@ namespace MyInterop4._0
                                 var image = vmlDrawingXmlImageInfo.image;
                                 var type = vmlDrawingXmlImageInfo.imageType;
                                 var image_rid = vmlDrawingXmlImageInfo.imageRid;
-                                if (type == "jpg" || type == "jpeg")
+                                if (type == "jpg" || type == "jpeg" || type == "jfif")
                                 {
                                     var image_Part = vmlDrawing.AddImagePart(ImagePartType.Jpeg, image_rid);
-                                    using (FileStream data = new FileStream(image, FileMode.Open))
+                                    using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                         image_Part.FeedData(data);
                                 }
                                 else if (type == "png")
                                 {
                                     var image_Part = vmlDrawing.AddImagePart(ImagePartType.Png, image_rid);
-                                    using (FileStream data = new FileStream(image, FileMode.Open))
+                                    using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                         image_Part.FeedData(data);
                                 }
-                                else if (type == "emf" || type == "WMF")
+                                else if (type == "emf" || type == "WMF" || type == "wmf")
                                 {
-                                    var image_Part = vmlDrawing.AddImagePart(ImagePartType.Emf, image_rid);
-                                    using (FileStream data = new FileStream(image, FileMode.Open))
+                                    var image_Part = vmlDrawing.AddImagePart(type == "emf" ? ImagePartType.Emf : ImagePartType.Wmf, image_rid);
+                                    using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                         image_Part.FeedData(data);
                                 }
-                                else if (type == "gif" || type == "jfif")
+                                else if (type == "gif")
                                 {
                                     var image_Part = vmlDrawing.AddImagePart(ImagePartType.Gif, image_rid);
-                                    using (FileStream data = new FileStream(image, FileMode.Open))
+                                    using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                         image_Part.FeedData(data);
                                 }
                                 else if (type == "bmp")
                                 {
                                     var image_Part = vmlDrawing.AddImagePart(ImagePartType.Bmp, image_rid);
-                                    using (FileStream data = new FileStream(image, FileMode.Open))
+                                    using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                         image_Part.FeedData(data);
                                 }
                                 else if (type == "tiff" || type == "Tiff")
                                 {
                                     var image_Part = vmlDrawing.AddImagePart(ImagePartType.Tiff, image_rid);
-                                    using (FileStream data = new FileStream(image, FileMode.Open))
+                                    using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                         image_Part.FeedData(data);
                                 }
                                 else if (type == "icon" || type == "Icon")
                                 {
                                     var image_Part = vmlDrawing.AddImagePart(ImagePartType.Icon, image_rid);
-                                    using (FileStream data = new FileStream(image, FileMode.Open))
+                                    using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                         image_Part.FeedData(data);
                                 }
                                 else if (type == "pcx" || type == "Pcx")
                                 {
                                     var image_Part = vmlDrawing.AddImagePart(ImagePartType.Pcx, image_rid);
-                                    using (FileStream data = new FileStream(image, FileMode.Open))
+                                    using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                         image_Part.FeedData(data);
                                 }
                             }
@@ -566,13 +566,13 @@ namespace MyInterop4._0
 
 
                         // The prepared OLE XML becomes the inner content of a new `<oleObjects>`
-                        // element appended at the end of the worksheet.
+                        // element, placed where the schema puts it.
                         var oleElement = sheetOleTag;
                         if (oleElement.Length != 0)
                         {
                             var oleObjects = new Spreadsheet.OleObjects();
                             oleObjects.InnerXml = oleElement;
-                            worksheetPart.Worksheet.Append(oleObjects);
+                            worksheetPart.Worksheet.AddChild(oleObjects);
                         }
 
                         // Each OLE entry can bring a preview image, an embedded file, or both. An
@@ -592,7 +592,7 @@ namespace MyInterop4._0
                                 // Preview images are always stored as EMF, whatever the entry's
                                 // imageType says.
                                 var image_Part = worksheetPart.AddImagePart(ImagePartType.Emf, image_rid);
-                                using (FileStream data = new FileStream(image, FileMode.Open))
+                                using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                     image_Part.FeedData(data);
                             }
 
@@ -611,7 +611,7 @@ namespace MyInterop4._0
                                 else if (extension == "ppt")
                                 {
                                     var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedObjectPart>("application/vnd.ms-powerpoint", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
@@ -619,7 +619,7 @@ namespace MyInterop4._0
                                 else if (extension == "pptm" || extension == "sldm")
                                 {
                                     var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedPackagePart>("application/vnd.ms-powerpoint.presentation.macroEnabled.main+xml", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
@@ -627,15 +627,15 @@ namespace MyInterop4._0
                                 else if (extension == "pptx" || extension == "sldx")
                                 {
                                     var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedPackagePart>("application/vnd.openxmlformats-officedocument.presentationml.presentation", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
                                 }
                                 else if (extension == "doc")
                                 {
-                                    var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedObjectPart>("application/vnd.openxmlformats-officedocument.wordprocessingml.document", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedObjectPart>("application/msword", file_rid);
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
@@ -643,7 +643,7 @@ namespace MyInterop4._0
                                 else if (extension == "docx")
                                 {
                                     var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedPackagePart>("application/vnd.openxmlformats-officedocument.wordprocessingml.document", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
@@ -651,15 +651,15 @@ namespace MyInterop4._0
                                 else if (extension == "docm")
                                 {
                                     var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedPackagePart>("application/vnd.openxmlformats-officedocument.wordprocessingml.document.macroEnabled.main+xml", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
                                 }
                                 else if (extension == "doc")
                                 {
-                                    var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedObjectPart>("application/vnd.openxmlformats-officedocument.wordprocessingml.document", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedObjectPart>("application/msword", file_rid);
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
@@ -667,7 +667,7 @@ namespace MyInterop4._0
                                 else if (extension == "docx")
                                 {
                                     var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedPackagePart>("application/vnd.openxmlformats-officedocument.wordprocessingml.document", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
@@ -675,7 +675,7 @@ namespace MyInterop4._0
                                 else if (extension == "docm")
                                 {
                                     var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedPackagePart>("application/vnd.openxmlformats-officedocument.wordprocessingml.document.macroEnabled.main+xml", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
@@ -697,7 +697,7 @@ namespace MyInterop4._0
                         {
                             var alternatecontentobject = new AlternateContent();
                             alternatecontentobject.InnerXml = formcontrol;
-                            worksheetPart.Worksheet.Append(alternatecontentobject);
+                            worksheetPart.Worksheet.InsertBefore(alternatecontentobject, worksheetPart.Worksheet.Elements().FirstOrDefault(e => e is Spreadsheet.TableParts || e is Spreadsheet.WorksheetExtensionList));
                         }
 
                         // Form control properties become worksheet parts under the given Rid,
@@ -736,8 +736,8 @@ namespace MyInterop4._0
                         using (StreamWriter writer = new StreamWriter(dp.GetStream(FileMode.Create, FileAccess.Write)))
                             writer.Write(drawTagcontent);
 
-                        // Unlike the main path, colour and style parts are added without checking
-                        // for empty ids or tags, and chart images are not added.
+                        // As on the main path, colour and style parts are added only when both the
+                        // id and the XML are non-empty; chart images are not added.
                         for (int j = 0; j < vecChartInfooLen; j++)
                         {
                             VecChartInfoo chartInfos = VecChartInfooArray[j];
@@ -748,15 +748,21 @@ namespace MyInterop4._0
                                 writer.Write(chartSheetTag);
                             string colorId = chartInfos.colorId;
                             string colortag = chartInfos.colortag;
-                            var charColortpart = chartpart.AddNewPart<ChartColorStylePart>(colorId);
-                            using (StreamWriter writer = new StreamWriter(charColortpart.GetStream()))
-                                writer.Write(colortag);
+                            if (colorId.Length != 0 && colortag.Length != 0)
+                            {
+                                var charColortpart = chartpart.AddNewPart<ChartColorStylePart>(colorId);
+                                using (StreamWriter writer = new StreamWriter(charColortpart.GetStream()))
+                                    writer.Write(colortag);
+                            }
 
                             string styletag = chartInfos.styletag;
                             string styleId = chartInfos.styleId;
-                            var chartStypart = chartpart.AddNewPart<ChartStylePart>(styleId);
-                            using (StreamWriter writer = new StreamWriter(chartStypart.GetStream()))
-                                writer.Write(styletag);
+                            if (styletag.Length != 0 && styleId.Length != 0)
+                            {
+                                var chartStypart = chartpart.AddNewPart<ChartStylePart>(styleId);
+                                using (StreamWriter writer = new StreamWriter(chartStypart.GetStream()))
+                                    writer.Write(styletag);
+                            }
                         }
 
                         // Only png and jpg diagram images are handled on this path. Other types
@@ -781,13 +787,13 @@ namespace MyInterop4._0
                                     if (type == "png")
                                     {
                                         var image_Part = dataxmlPart.AddImagePart(ImagePartType.Png, id);
-                                        using (FileStream data = new FileStream(image, FileMode.Open))
+                                        using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                             image_Part.FeedData(data);
                                     }
                                     else if (type == "jpg")
                                     {
                                         var image_Part = dataxmlPart.AddImagePart(ImagePartType.Jpeg, id);
-                                        using (FileStream data = new FileStream(image, FileMode.Open))
+                                        using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                             image_Part.FeedData(data);
                                     }
                                 }
@@ -804,25 +810,25 @@ namespace MyInterop4._0
                             if (type == "jpg")
                             {
                                 var image_Part = dp.AddImagePart(ImagePartType.Jpeg, id);
-                                using (FileStream data = new FileStream(image, FileMode.Open))
+                                using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                     image_Part.FeedData(data);
                             }
                             else if (type == "png")
                             {
                                 var image_Part = dp.AddImagePart(ImagePartType.Png, id);
-                                using (FileStream data = new FileStream(image, FileMode.Open))
+                                using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                     image_Part.FeedData(data);
                             }
                             else if (type == "emf")
                             {
                                 var image_Part = dp.AddImagePart(ImagePartType.Emf, id);
-                                using (FileStream data = new FileStream(image, FileMode.Open))
+                                using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                     image_Part.FeedData(data);
                             }
                             else if (type == "bmp")
                             {
                                 var image_Part = dp.AddImagePart(ImagePartType.Bmp, id);
-                                using (FileStream data = new FileStream(image, FileMode.Open))
+                                using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                     image_Part.FeedData(data);
                             }
                         }
@@ -859,6 +865,10 @@ namespace MyInterop4._0
                                     // written.
                                     using (StreamWriter writer = new StreamWriter(vmlDrawingPart.GetStream(FileMode.Create, FileAccess.Write)))
                                         writer.Write(vmlDrawTagcontent);
+                                    // A legacyDrawing removed above for the comments is put back,
+                                    // pointing at this part.
+                                    if (worksheetPart.Worksheet.GetFirstChild<Spreadsheet.LegacyDrawing>() == null)
+                                        worksheetPart.Worksheet.AddChild(new Spreadsheet.LegacyDrawing() { Id = worksheetPart.GetIdOfPart(vmlDrawingPart) });
 
                                     for (int i = 0; i < vmlDrawXmlRelsImageArraySize; i++)
                                     {
@@ -869,19 +879,19 @@ namespace MyInterop4._0
                                         if (type == "jpg")
                                         {
                                             var image_Part = vmlDrawingPart.AddImagePart(ImagePartType.Jpeg, image_rid);
-                                            using (FileStream data = new FileStream(image, FileMode.Open))
+                                            using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                                 image_Part.FeedData(data);
                                         }
                                         else if (type == "png")
                                         {
                                             var image_Part = vmlDrawingPart.AddImagePart(ImagePartType.Png, image_rid);
-                                            using (FileStream data = new FileStream(image, FileMode.Open))
+                                            using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                                 image_Part.FeedData(data);
                                         }
                                         else if (type == "emf")
                                         {
                                             var image_Part = vmlDrawingPart.AddImagePart(ImagePartType.Emf, image_rid);
-                                            using (FileStream data = new FileStream(image, FileMode.Open))
+                                            using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                                 image_Part.FeedData(data);
                                         }
                                     }
@@ -896,7 +906,7 @@ namespace MyInterop4._0
                                         writer.Write(vmlDrawingXmlTag);
                                     var legacyDrawing = new Spreadsheet.LegacyDrawing();
                                     legacyDrawing.Id = vmlDrawingXmlPartId;
-                                    worksheetPart.Worksheet.Append(legacyDrawing);
+                                    worksheetPart.Worksheet.AddChild(legacyDrawing);
 
                                     for (int i = 0; i < vmlDrawXmlRelsImageArraySize; i++)
                                     {
@@ -907,19 +917,19 @@ namespace MyInterop4._0
                                         if (type == "jpg")
                                         {
                                             var image_Part = vmlDrawing.AddImagePart(ImagePartType.Jpeg, image_rid);
-                                            using (FileStream data = new FileStream(image, FileMode.Open))
+                                            using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                                 image_Part.FeedData(data);
                                         }
                                         else if (type == "png")
                                         {
                                             var image_Part = vmlDrawing.AddImagePart(ImagePartType.Png, image_rid);
-                                            using (FileStream data = new FileStream(image, FileMode.Open))
+                                            using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                                 image_Part.FeedData(data);
                                         }
                                         else if (type == "emf")
                                         {
                                             var image_Part = vmlDrawing.AddImagePart(ImagePartType.Emf, image_rid);
-                                            using (FileStream data = new FileStream(image, FileMode.Open))
+                                            using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                                 image_Part.FeedData(data);
                                         }
                                     }
@@ -927,6 +937,8 @@ namespace MyInterop4._0
                             }
                             catch (Exception ex_)
                             {
+                                // The failure goes on to the outer catch.
+                                throw;
                             }
                         }
 
@@ -937,7 +949,7 @@ namespace MyInterop4._0
                         {
                             var oleObjects = new Spreadsheet.OleObjects();
                             oleObjects.InnerXml = oleElement;
-                            worksheetPart.Worksheet.Append(oleObjects);
+                            worksheetPart.Worksheet.AddChild(oleObjects);
                         }
 
                         for (int j = 0; j < OLEObjectInfoSize; j++)
@@ -953,7 +965,7 @@ namespace MyInterop4._0
                             if (image_rid.Length != 0)
                             {
                                 var image_Part = worksheetPart.AddImagePart(ImagePartType.Emf, image_rid);
-                                using (FileStream data = new FileStream(image, FileMode.Open))
+                                using (FileStream data = new FileStream(image, FileMode.Open, FileAccess.Read))
                                     image_Part.FeedData(data);
                             }
 
@@ -971,7 +983,7 @@ namespace MyInterop4._0
                                 else if (extension == "ppt")
                                 {
                                     var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedObjectPart>("application/vnd.ms-powerpoint", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
@@ -979,7 +991,7 @@ namespace MyInterop4._0
                                 else if (extension == "pptm" || extension == "sldm")
                                 {
                                     var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedPackagePart>("application/vnd.ms-powerpoint.presentation.macroEnabled.main+xml", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
@@ -987,15 +999,15 @@ namespace MyInterop4._0
                                 else if (extension == "pptx" || extension == "sldx")
                                 {
                                     var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedPackagePart>("application/vnd.openxmlformats-officedocument.presentationml.presentation", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
                                 }
                                 else if (extension == "doc")
                                 {
-                                    var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedObjectPart>("application/vnd.openxmlformats-officedocument.wordprocessingml.document", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedObjectPart>("application/msword", file_rid);
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
@@ -1003,7 +1015,7 @@ namespace MyInterop4._0
                                 else if (extension == "docx")
                                 {
                                     var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedPackagePart>("application/vnd.openxmlformats-officedocument.wordprocessingml.document", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
@@ -1011,15 +1023,15 @@ namespace MyInterop4._0
                                 else if (extension == "docm")
                                 {
                                     var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedPackagePart>("application/vnd.openxmlformats-officedocument.wordprocessingml.document.macroEnabled.main+xml", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
                                 }
                                 else if (extension == "doc")
                                 {
-                                    var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedObjectPart>("application/vnd.openxmlformats-officedocument.wordprocessingml.document", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedObjectPart>("application/msword", file_rid);
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
@@ -1027,7 +1039,7 @@ namespace MyInterop4._0
                                 else if (extension == "docx")
                                 {
                                     var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedPackagePart>("application/vnd.openxmlformats-officedocument.wordprocessingml.document", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
@@ -1035,7 +1047,7 @@ namespace MyInterop4._0
                                 else if (extension == "docm")
                                 {
                                     var embededOleObjPart = worksheetPart.AddNewPart<EmbeddedPackagePart>("application/vnd.openxmlformats-officedocument.wordprocessingml.document.macroEnabled.main+xml", file_rid);
-                                    using (FileStream data = new FileStream(fileName, FileMode.Open))
+                                    using (FileStream data = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                                     {
                                         embededOleObjPart.FeedData(data);
                                     }
@@ -1057,7 +1069,7 @@ namespace MyInterop4._0
                         {
                             var alternatecontentobject = new AlternateContent();
                             alternatecontentobject.InnerXml = formcontrol;
-                            worksheetPart.Worksheet.Append(alternatecontentobject);
+                            worksheetPart.Worksheet.InsertBefore(alternatecontentobject, worksheetPart.Worksheet.Elements().FirstOrDefault(e => e is Spreadsheet.TableParts || e is Spreadsheet.WorksheetExtensionList));
                         }
 
                         for (int k = 0; k < vecFormControlTagSize; k++)

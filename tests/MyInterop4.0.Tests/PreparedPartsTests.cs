@@ -204,7 +204,9 @@ namespace MyInterop4._0.Tests
             string path = New("Sheet1");
             Chart(path, "Sheet1", DrawingXml(""), "rId2");
             string drawing = DrawingXml(ChartAnchor);
-            Chart(path, "Sheet1", drawing, "rId2", new[] { OneChart() });
+            VecChartInfoo chartWithoutStyle = OneChart();
+            chartWithoutStyle.styleId = chartWithoutStyle.styletag = "";
+            Chart(path, "Sheet1", drawing, "rId2", new[] { chartWithoutStyle });
 
             using (var doc = SpreadsheetDocument.Open(path, false))
             {
@@ -212,8 +214,46 @@ namespace MyInterop4._0.Tests
                 Assert.Single(ws.Worksheet.Elements<Drawing>());
                 var drawingsPart = (DrawingsPart)Assert.Single(ws.Parts).OpenXmlPart;
                 Assert.Equal(drawing, Text(drawingsPart));
-                Assert.Equal(ChartXml, Text(drawingsPart.GetPartById("rId1")));
+                var chart = drawingsPart.GetPartById("rId1");
+                Assert.Equal(ChartXml, Text(chart));
+                Assert.IsType<ChartColorStylePart>(Assert.Single(chart.Parts).OpenXmlPart);
             }
+        }
+
+        [Fact]
+        public void CreateExcelChart_ReplacingTheDrawing_KeepsTheCommentsLegacyDrawing()
+        {
+            string path = New("Sheet1");
+            using (var doc = SpreadsheetDocument.Open(path, true))
+            {
+                WorksheetPart ws = Sheet(doc, "Sheet1");
+                ws.AddNewPart<DrawingsPart>("rId2");
+                ws.AddNewPart<VmlDrawingPart>("rId4");
+                using (var writer = new System.IO.StreamWriter(ws.GetStream(System.IO.FileMode.Create)))
+                    writer.Write(Decl + "<worksheet " + Ns + "><sheetData/><drawing r:id=\"rId2\"/><legacyDrawing r:id=\"rId4\"/></worksheet>");
+            }
+            const string vml = "<xml xmlns:v=\"urn:schemas-microsoft-com:vml\"><v:shape id=\"_x0000_s1025\"/></xml>";
+
+            Chart(path, "Sheet1", DrawingXml(""), "rId2", vml: new[] { new vecVmlDrawingXmlTagInfo { Rid = "rId5", vmlDrawingXmlTag = vml } }, commentSize: 1);
+
+            using (var doc = SpreadsheetDocument.Open(path, false))
+            {
+                WorksheetPart ws = Sheet(doc, "Sheet1");
+                Assert.Equal("rId4", Assert.Single(ws.Worksheet.Elements<LegacyDrawing>()).Id.Value);
+                Assert.Equal(vml, Text(ws.GetPartById("rId4")));
+            }
+        }
+
+        [Fact]
+        public void CreateExcelChart_PutsTheDrawingBeforeTheSheetsTableParts()
+        {
+            string path = New("Sheet1");
+            Invoke("table", path, "Sheet1", "");
+
+            Chart(path, "Sheet1", DrawingXml(""), "rId2");
+
+            using (var doc = SpreadsheetDocument.Open(path, false))
+                Assert.IsType<TableParts>(Sheet(doc, "Sheet1").Worksheet.GetFirstChild<Drawing>().NextSibling());
         }
 
         [Fact]
@@ -231,7 +271,9 @@ namespace MyInterop4._0.Tests
                 Assert.Equal("rId5", (string)references.Elements(X + "externalReference").Single().Attribute(R + "id"));
                 var linkPart = (ExternalWorkbookPart)doc.WorkbookPart.GetPartById("rId5");
                 Assert.Equal(link, Text(linkPart));
-                Assert.Equal(new Uri("file:///data/other.xlsx"), linkPart.ExternalRelationships.Single(r => r.Id == "rId1").Uri);
+                ExternalRelationship file = linkPart.ExternalRelationships.Single(r => r.Id == "rId1");
+                Assert.Equal(new Uri("file:///data/other.xlsx"), file.Uri);
+                Assert.Equal("http://schemas.openxmlformats.org/officeDocument/2006/relationships/externalLinkPath", file.RelationshipType);
             }
         }
 

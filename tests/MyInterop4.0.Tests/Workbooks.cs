@@ -88,16 +88,18 @@ namespace MyInterop4._0.Tests
         }
 
         public static void Chart(string path, string sheet, string drawingXml, string drawingRid, VecChartInfoo[] charts = null, chartImg[] images = null,
-            string workbookXml = "", ExternalLinkInfo[] links = null, string formControlTag = "", vecFormControlTag[] formControls = null)
+            string workbookXml = "", ExternalLinkInfo[] links = null, string formControlTag = "", vecFormControlTag[] formControls = null,
+            vecVmlDrawingXmlTagInfo[] vml = null, int commentSize = 0)
         {
+            vml = vml ?? new vecVmlDrawingXmlTagInfo[0];
             charts = charts ?? new VecChartInfoo[0];
             images = images ?? new chartImg[0];
             links = links ?? new ExternalLinkInfo[0];
             formControls = formControls ?? new vecFormControlTag[0];
             Lib.CreateExcelChart(path, workbookXml, sheet, drawingXml, drawingRid, charts, charts.Length, new VecDataXmlInfoo[0], 0,
-                new vecDataXmlRelsImageInfo[0], 0, new vecSimpleImageInfo[0], 0, new vecVmlDrawingXmlTagInfo[0], 0,
+                new vecDataXmlRelsImageInfo[0], 0, new vecSimpleImageInfo[0], 0, vml, vml.Length,
                 new vecVmlDrawingXmlRelsImgInfo[0], 0, links, links.Length, new vecOLEObjectInfo[0], 0, "",
-                formControls, formControls.Length, formControlTag, new vecDrawingHyperlinkInfo[0], 0, "", images, images.Length, 0);
+                formControls, formControls.Length, formControlTag, new vecDrawingHyperlinkInfo[0], 0, "", images, images.Length, commentSize);
         }
 
         public static VecChartInfoo OneChart() => new VecChartInfoo
