@@ -7,8 +7,6 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using Drawing = DocumentFormat.OpenXml.Spreadsheet.Drawing;
 using Spreadsheet = DocumentFormat.OpenXml.Spreadsheet;
-using A14 = DocumentFormat.OpenXml.Office2010.Excel;
-using A16 = DocumentFormat.OpenXml.Office2016.Excel;
 
 
 
@@ -247,7 +245,7 @@ namespace MyInterop4._0
                             string drawingHyperlink = drawingHyperlinks.hyperlink;
                             string drawingHyperlinkRid = drawingHyperlinks.Rid;
                             var uri = new Uri(drawingHyperlink, UriKind.RelativeOrAbsolute);
-                            var drawingHyperlink_ = drawingsPart.AddHyperlinkRelationship(uri, true, drawingHyperlinkRid);
+                            drawingsPart.AddHyperlinkRelationship(uri, true, drawingHyperlinkRid);
                         }
 
                         // Each chart is a child of the drawing part under chartId. The prepared
@@ -713,7 +711,7 @@ namespace MyInterop4._0
                                 writer.Write(tags);
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         // Fallback path. It reuses the worksheet's first drawing part and replaces
                         // its contents instead of adding a new one. Parts already added in the try
@@ -935,7 +933,7 @@ namespace MyInterop4._0
                                     }
                                 }
                             }
-                            catch (Exception ex_)
+                            catch (Exception)
                             {
                                 // The failure goes on to the outer catch.
                                 throw;

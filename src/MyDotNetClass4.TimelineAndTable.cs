@@ -11,7 +11,6 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using DocumentFormat.OpenXml.Office2013.Excel;
-using ExtensionList = DocumentFormat.OpenXml.Spreadsheet.ExtensionList;
 using Extension = DocumentFormat.OpenXml.Spreadsheet.Extension;
 
 namespace MyInterop4._0
@@ -36,7 +35,6 @@ namespace MyInterop4._0
                     {
 
 
-                        var reqString = Workbooktags;
                         string uniquecontent = "";
 
 

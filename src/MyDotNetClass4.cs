@@ -8,7 +8,6 @@ using System.IO;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
-using x = DocumentFormat.OpenXml.Spreadsheet.Table;
 
 namespace MyInterop4._0
 {
