@@ -104,9 +104,9 @@ namespace MyInterop4._0
                             writer.Write(Workbooktags);
                     }
                     Sheets sheets = tempNewWBP.Workbook.GetFirstChild<Sheets>();
-                    // If no sheet has this name, Sh is null. The next line then throws.
-                    Sheet Sh = sheets.Elements<Sheet>().FirstOrDefault(sht => sht.Name == FinalSheetName);
-                    var newWorkSheetPart = (WorksheetPart)tempNewWBP.GetPartById(Sh.Id);
+                    // If no sheet has this name, sheet is null. The next line then throws.
+                    Sheet sheet = sheets.Elements<Sheet>().FirstOrDefault(sht => sht.Name == FinalSheetName);
+                    var newWorkSheetPart = (WorksheetPart)tempNewWBP.GetPartById(sheet.Id);
 
                     for (int TableIterator = 0; TableIterator < TablearrayLength; TableIterator++)
                     {
@@ -174,21 +174,21 @@ namespace MyInterop4._0
                     {
                         SlicerInfoArray slicerarray = SlicerArray[SlicerIterator];
                         string slicerId = slicerarray.SlicerId;
-                        SlicersPart slsc = newWorkSheetPart.AddNewPart<SlicersPart>(slicerId);
+                        SlicersPart slicersPart = newWorkSheetPart.AddNewPart<SlicersPart>(slicerId);
                         string slictags = slicerarray.SlicerTags;
-                        using (StreamWriter writer = new StreamWriter(slsc.GetStream()))
+                        using (StreamWriter writer = new StreamWriter(slicersPart.GetStream()))
                             writer.Write(slictags);
                     }
 
                     // sheetid starts as the sheet's sheetId and outlives this loop. The timeline
                     // cache loop reuses it, also when there are no slicer caches.
-                    string sheetid = Sh.SheetId.Value.ToString();
+                    string sheetid = sheet.SheetId.Value.ToString();
 
                     for (int SlicerCacheIterator = 0; SlicerCacheIterator < SlicerCacheArraylength; SlicerCacheIterator++)
                     {
                         SlicerCacheInfoArray slicercachearray = SlicerCacheArray[SlicerCacheIterator];
                         string SlicercacheId = slicercachearray.SlicerCacheId;
-                        SlicerCachePart slcc1 = tempNewWBP.AddNewPart<SlicerCachePart>(SlicercacheId);
+                        SlicerCachePart slicerCachePart = tempNewWBP.AddNewPart<SlicerCachePart>(SlicercacheId);
                         string slicercachetags = slicercachearray.SlicerCacheTags;
 
                         string contentrepl = "";
@@ -206,8 +206,8 @@ namespace MyInterop4._0
                         if (indextoCheck > 0)
                         {
 
-                            int sheet = contentrepl.IndexOf("r:id", indextoCheck);
-                            contentrepl = contentrepl.Substring(indextoCheck, (sheet - indextoCheck));
+                            int endofid = contentrepl.IndexOf("r:id", indextoCheck);
+                            contentrepl = contentrepl.Substring(indextoCheck, (endofid - indextoCheck));
                             int sheetindex = contentrepl.IndexOf("sheetId=\"");
                             if (sheetindex > 0)
                             {
@@ -225,7 +225,7 @@ namespace MyInterop4._0
                             slicercachetags = slicercachetags.Insert((index + 7), (sheetid));
                         }
 
-                        using (StreamWriter writer = new StreamWriter(slcc1.GetStream()))
+                        using (StreamWriter writer = new StreamWriter(slicerCachePart.GetStream()))
                             writer.Write(slicercachetags);
 
 
@@ -235,7 +235,7 @@ namespace MyInterop4._0
                     {
                         TimelineCacheArray timelinecachearray = TimelineCacheMainArray[TimelineCacheIterator];
                         string TimelinecacheId = timelinecachearray.TimelineCacheId;
-                        TimeLineCachePart tmlCC1 = tempNewWBP.AddNewPart<TimeLineCachePart>(TimelinecacheId);
+                        TimeLineCachePart timelineCachePart = tempNewWBP.AddNewPart<TimeLineCachePart>(TimelinecacheId);
                         string TimelinecacheTags = timelinecachearray.TimelineCacheTags;
                         // Same tabId rewrite as for slicer caches, using the sheetId found in the
                         // slicer cache loop.
@@ -246,7 +246,7 @@ namespace MyInterop4._0
                             TimelinecacheTags = TimelinecacheTags.Remove((index + 7), (end - index - 7));
                             TimelinecacheTags = TimelinecacheTags.Insert((index + 7), (sheetid));
                         }
-                        using (StreamWriter writer = new StreamWriter(tmlCC1.GetStream()))
+                        using (StreamWriter writer = new StreamWriter(timelineCachePart.GetStream()))
                             writer.Write(TimelinecacheTags);
                     }
 
@@ -255,9 +255,9 @@ namespace MyInterop4._0
                     if (TimelineTag.Length != 0)
                     {
                         string TimelineId = TimelineID;
-                        TimeLinePart tmlSC1 = newWorkSheetPart.AddNewPart<TimeLinePart>(TimelineId);
+                        TimeLinePart timelinePart = newWorkSheetPart.AddNewPart<TimeLinePart>(TimelineId);
                         string Timelinetags = TimelineTag;
-                        using (StreamWriter writer = new StreamWriter(tmlSC1.GetStream()))
+                        using (StreamWriter writer = new StreamWriter(timelinePart.GetStream()))
                             writer.Write(Timelinetags);
 
                     }
