@@ -182,11 +182,11 @@ namespace MyInterop4._0
                                 // to.
                                 pivotCacheManIdDefinitionPart = workbookPart.AddPart<PivotTableCacheDefinitionPart>(
                                     pivotCacheManIdDefinitionPart, pivotCacheMain.WBPivotCacheRid); // workbook.xml.rels - Assign a ID to the created element eg : <Relationship Id="rId7" Target="pivotcache/pivotCacheDefinition1.xml" Type="http://schemas.openxmlformats.org/officeDocument/2006/relationships/pivotCacheDefinition" />
-                                for (int cacheIndex = 0; cacheIndex < PivotTableRecordarrayLength; cacheIndex++)
+                                for (int recordIndex = 0; recordIndex < PivotTableRecordarrayLength; recordIndex++)
                                 {
-                                    if (cacheIndex == b)
+                                    if (recordIndex == b)
                                     {
-                                        PivotTableRecordArray pivotCRecordMain = PivotTableRecordMainArray[cacheIndex];
+                                        PivotTableRecordArray pivotCRecordMain = PivotTableRecordMainArray[recordIndex];
                                         var pivotCacheRecordManId = pivotCRecordMain.PivotRecordId;
                                         var pivotCacheRecordManIdDefinitionPart = pivotCacheManIdDefinitionPart.AddNewPart<PivotTableCacheRecordsPart>(pivotCacheRecordManId);
                                         var pivotCacheRecordManTags = pivotCRecordMain.PivotRecordTags;
@@ -204,7 +204,7 @@ namespace MyInterop4._0
                     {
                         TimelineCacheArray cacheTimeline = TimelineCacheMainArray[a];
                         var timelineCacheId = cacheTimeline.TimelineCacheId;
-                        var timelineCacheIdDefinitionPart = workbookPart.AddNewPart<TimeLineCachePart>(timelineCacheId);
+                        var timelineCachePart = workbookPart.AddNewPart<TimeLineCachePart>(timelineCacheId);
                         var timelineTags = cacheTimeline.TimelineCacheTags;
 
                         //get timeline ref sheet id and write it in timelinecache file
@@ -222,11 +222,11 @@ namespace MyInterop4._0
                         // This is a text search for the sheet's name attribute. The sheetId is
                         // taken from the text between the match and the next `r:id`; sheetid
                         // keeps the sheet's own sheetId when the name is written escaped.
-                        int sheetname = uniquecontent.IndexOf("name=\"" + FinalSheetName + "\"");
-                        if (sheetname > 0)
+                        int nameIndex = uniquecontent.IndexOf("name=\"" + FinalSheetName + "\"");
+                        if (nameIndex > 0)
                         {
-                            int endofid = uniquecontent.IndexOf("r:id", sheetname);
-                            timelinesheetref = uniquecontent.Substring(sheetname, endofid - sheetname);
+                            int endofid = uniquecontent.IndexOf("r:id", nameIndex);
+                            timelinesheetref = uniquecontent.Substring(nameIndex, endofid - nameIndex);
                             int sheetidname = timelinesheetref.IndexOf("sheetId=\"");
                             if (sheetidname > 0)
                             {
@@ -247,7 +247,7 @@ namespace MyInterop4._0
                             timelineTags = timelineTags.Insert(sheetindex + 7, sheetid);
                         }
 
-                        using (StreamWriter writer = new StreamWriter(timelineCacheIdDefinitionPart.GetStream()))
+                        using (StreamWriter writer = new StreamWriter(timelineCachePart.GetStream()))
                         {
                             writer.Write(timelineTags);
 
@@ -258,13 +258,11 @@ namespace MyInterop4._0
 
                     if (TimelineTag.Length > 0)
                     {
-                        var timeLineReference = TimelineID;
-                        var timelineReferenceIdDefinitionPart = worksheetPart.AddNewPart<TimeLinePart>(timeLineReference);
-                        var timelineReferenceTags = TimelineTag;
+                        var timelinePart = worksheetPart.AddNewPart<TimeLinePart>(TimelineID);
 
-                        using (StreamWriter writer = new StreamWriter(timelineReferenceIdDefinitionPart.GetStream()))
+                        using (StreamWriter writer = new StreamWriter(timelinePart.GetStream()))
                         {
-                            writer.Write(timelineReferenceTags);
+                            writer.Write(TimelineTag);
                         }
                     }
 
