@@ -91,20 +91,20 @@ namespace MyInterop4._0
                         // The existing sheet list is copied into the prepared text. The sheet
                         // entries' r:id values must match the relationships already stored for
                         // workbook.xml, and those are left untouched.
-                        int externalStartIndex = WorkbookText.IndexOf("<sheets>");
-                        if (externalStartIndex > 0)
+                        int sheetsStartIndex = WorkbookText.IndexOf("<sheets>");
+                        if (sheetsStartIndex > 0)
                         {
-                            int externalEndIndex = WorkbookText.IndexOf("</sheets>", externalStartIndex);
+                            int sheetsEndIndex = WorkbookText.IndexOf("</sheets>", sheetsStartIndex);
                             // 8 is the length of `<sheets>`. Only the inner content is copied, not
                             // the tags. For `<sheets>` at 100 and `</sheets>` at 180, 72
                             // characters are copied from index 108.
-                            string externalValue = WorkbookText.Substring(externalStartIndex + 8, externalEndIndex - externalStartIndex - 8);
+                            string sheetsValue = WorkbookText.Substring(sheetsStartIndex + 8, sheetsEndIndex - sheetsStartIndex - 8);
                             // The prepared text is assumed to contain `<sheets>` as well. If it is
                             // missing, the index is -1 and the Remove below throws.
-                            int externalStartIndex1 = workbookStr.IndexOf("<sheets>");
-                            int externalEndindex1 = workbookStr.IndexOf("</sheets>", externalStartIndex1);
-                            workbookStr = workbookStr.Remove(externalStartIndex1 + 8, externalEndindex1 - externalStartIndex1 - 8);
-                            workbookStr = workbookStr.Insert(externalStartIndex1 + 8, externalValue);
+                            int sheetsStartIndex1 = workbookStr.IndexOf("<sheets>");
+                            int sheetsEndIndex1 = workbookStr.IndexOf("</sheets>", sheetsStartIndex1);
+                            workbookStr = workbookStr.Remove(sheetsStartIndex1 + 8, sheetsEndIndex1 - sheetsStartIndex1 - 8);
+                            workbookStr = workbookStr.Insert(sheetsStartIndex1 + 8, sheetsValue);
                         }
                         // FileMode.Create truncates the part. Without it, a rewritten text shorter
                         // than the old one would leave stale bytes after the new end.
@@ -132,8 +132,8 @@ namespace MyInterop4._0
                         for (int i = 0; i < ExternalLinkArraySize; i++)
                         {
                             ExternalLinkInfo externalLink = ExternalLinkInfoArray[i];
-                            var sheetRid = externalLink.Rid;
-                            insertString += startTag + sheetRid + "\"/>";
+                            var linkRid = externalLink.Rid;
+                            insertString += startTag + linkRid + "\"/>";
                         }
                         // startTag is reused here to hold the whole wrapped element, not just the
                         // opening fragment.
@@ -158,21 +158,21 @@ namespace MyInterop4._0
                     for (int i = 0; i < ExternalLinkArraySize; i++)
                     {
                         ExternalLinkInfo externalLink = ExternalLinkInfoArray[i];
-                        var sheetRid = externalLink.Rid;
-                        var sheetData = externalLink.ExternalXmlTag;
-                        var externalXmlRid = externalLink.fileRid;
+                        var linkRid = externalLink.Rid;
+                        var linkTag = externalLink.ExternalXmlTag;
+                        var fileRid = externalLink.fileRid;
                         var fileName = externalLink.file;
 
-                        // AddNewPart throws if sheetRid is already used by another relationship of
+                        // AddNewPart throws if linkRid is already used by another relationship of
                         // the workbook part. That includes ids found in the existing file.
-                        var externalWorkbookPart = wbp.AddNewPart<ExternalWorkbookPart>(sheetRid);
+                        var externalWorkbookPart = wbp.AddNewPart<ExternalWorkbookPart>(linkRid);
                         using (StreamWriter writer = new StreamWriter(externalWorkbookPart.GetStream()))
-                            writer.Write(sheetData);
+                            writer.Write(linkTag);
 
                         // The linked file is stored as an external link path relationship under
                         // fileRid, which the prepared externalLink XML must reference. The file name
                         // must be an absolute URI; a relative path makes the Uri constructor throw.
-                        externalWorkbookPart.AddExternalRelationship(@"http://schemas.openxmlformats.org/officeDocument/2006/relationships/externalLinkPath", new Uri(fileName, UriKind.Absolute), externalXmlRid);
+                        externalWorkbookPart.AddExternalRelationship(@"http://schemas.openxmlformats.org/officeDocument/2006/relationships/externalLinkPath", new Uri(fileName, UriKind.Absolute), fileRid);
                     }
                     // This is the first access to wbp.Workbook, so the DOM reflects the raw text
                     // written above.
