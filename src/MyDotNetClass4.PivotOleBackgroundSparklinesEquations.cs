@@ -117,8 +117,8 @@ namespace MyInterop4._0
                         // A new connections part gets this fixed relationship id; a workbook that
                         // already has one keeps it, and its content is replaced.
                         string relationshipId = "Rid801";
-                        ConnectionsPart connectionsPart2 = workbookPart.ConnectionsPart ?? workbookPart.AddNewPart<ConnectionsPart>(relationshipId);
-                        using (StreamWriter streamWriter = new StreamWriter((connectionsPart2).GetStream(FileMode.Create)))
+                        ConnectionsPart connectionsPart = workbookPart.ConnectionsPart ?? workbookPart.AddNewPart<ConnectionsPart>(relationshipId);
+                        using (StreamWriter streamWriter = new StreamWriter(connectionsPart.GetStream(FileMode.Create)))
                         {
                             streamWriter.Write(text5);
                         }
@@ -311,14 +311,12 @@ namespace MyInterop4._0
                         }
 
                     }
-                    string text3 = BackgroundImag;
-                    string text4 = sheetBackgroundImageRid;
                     // The image part is always typed as PNG whatever the file holds; its id must
                     // equal the r:id in the inserted tag.
-                    ImagePart imagePart2 = worksheetPart.AddImagePart(ImagePartType.Png, text4);
-                    using (FileStream fileStream = new FileStream(text3, FileMode.Open, FileAccess.Read))
+                    ImagePart imagePart = worksheetPart.AddImagePart(ImagePartType.Png, sheetBackgroundImageRid);
+                    using (FileStream fileStream = new FileStream(BackgroundImag, FileMode.Open, FileAccess.Read))
                     {
-                        imagePart2.FeedData(fileStream);
+                        imagePart.FeedData(fileStream);
                     }
                 }
             }
